@@ -1,0 +1,103 @@
+using System;
+using System.Windows;
+using System.ServiceModel;
+using System.Windows.Forms;
+using QuaneRo;
+
+namespace DbCaptureLib
+{
+    public class wcfServerService
+    {
+        private const string Alias = "DbCaptureWCF";
+        
+        /// <summary>
+        /// The "protocol" app setting picks the binding, compared without case; on success host is
+        /// open, on any failure host is null and false is returned.
+        /// </summary>
+        public static bool ServerWcf(string serverName, int port, ref ServiceHost host, ref string errMsg)
+        {
+            try
+            {
+                if (Convert.ToString(System.Configuration.ConfigurationSettings.AppSettings["protocol"]).ToLower() == Convert.ToString("TCP").ToLower())
+                {   
+                    var netendpoint = "net.tcp://" + serverName + ":" + port + "/DbCaptureWCF" ;                    
+
+                    var baseAddress = new Uri(netendpoint);
+
+                    host = new ServiceHost(typeof(WCFClient), baseAddress);
+
+                }
+                else if (Convert.ToString(System.Configuration.ConfigurationSettings.AppSettings["protocol"]).ToLower() == Convert.ToString("HTTP").ToLower())
+                {
+                    // These binding objects name configurations in the config file but are never
+                    // passed to the host, so endpoints come from config for the service type.
+                    WSHttpBinding wsHttpBinding = new WSHttpBinding("wsHttpBindingConfiguration");
+
+                    var baseAddress = new Uri("http://" + serverName + ":" + port + "/DbCaptureWCF");
+
+                    host = new ServiceHost(typeof(WcfHttpClient), baseAddress);
+                }
+                else if (Convert.ToString(System.Configuration.ConfigurationSettings.AppSettings["protocol"]).ToLower() == Convert.ToString("HTTPS").ToLower())
+                {
+                    var customHttpsBinding = new System.ServiceModel.Channels.CustomBinding("customHttpsBindingConfiguration");
+
+                    var baseAddress = new Uri("https://" + serverName + ":" + port + "/DbCaptureWCF");
+
+                    host = new ServiceHost(typeof(WcfHttpsClient), baseAddress);
+                }
+
+                else
+                {
+                    // An unknown or missing protocol shows a dialog, which blocks a service with
+                    // no desktop; errMsg stays unchanged.
+                    MessageBox.Show("Please enter valid protocol.");
+                    host = null;
+                   return false;
+                }
+
+                // Open is reached only when one of the three branches assigned host.
+                host.Open();
+                return true;
+            }
+            catch (Exception ex)
+            {
+                host = null;
+                errMsg = ex.ToString();
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Builds the TCP endpoint in code instead of from config: no security, buffered transfer,
+        /// up to 100000000 bytes per message and 100 connections.
+        /// </summary>
+        private static bool ServerWCFx(int nport, ref ServiceHost servicehost, ref string strerrmsg)
+        {
+            // Host name comes from the registry, falling back to localhost.
+            string strServerName = RegEdit.GetSetting(@"HKEY_LOCAL_MACHINE\SOFTWARE\Version One\DbCapture Server", "Default", "localhost");
+
+            string strEndPointAddress = @"net.tcp://" + strServerName + ":" + nport + "/" + Alias;
+
+            var baseAddress = new Uri(strEndPointAddress);
+            try
+            {                
+                NetTcpBinding tcpBinding = new NetTcpBinding();
+                tcpBinding.Security.Mode = SecurityMode.None;
+                tcpBinding.TransferMode = TransferMode.Buffered;
+                tcpBinding.MaxReceivedMessageSize = 100000000;
+                tcpBinding.MaxConnections = 100;
+                tcpBinding.Name = "DbCapture WCF Server";
+                servicehost = new ServiceHost(typeof(WCFClient), baseAddress);                
+                servicehost.AddServiceEndpoint(typeof(DbCapCommon.IWCFClient), tcpBinding, baseAddress);                
+                servicehost.Open();
+                return true;
+            }
+            catch (Exception ex)
+            {
+                servicehost = null;
+                strerrmsg = ex.ToString();
+                return false;
+            }
+        }
+    }
+}
