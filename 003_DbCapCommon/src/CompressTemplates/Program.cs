@@ -342,10 +342,10 @@ namespace CompressTemplates
             {
                 try
                 {
-                    if (sourcefilename.ToUpper() == strfileto.ToUpper())
+                    if ((folderfrom + Path.GetFileName(sourcefilename)).ToUpper() == strfileto.ToUpper())
                         File.Copy(sourcefilename, strfileid);
                     else
-                        if (sourcefilename.ToUpper() == strfilelistto.ToUpper())
+                        if ((folderfrom + Path.GetFileName(sourcefilename)).ToUpper() == strfilelistto.ToUpper())
                         {
                             //copy all subtemplates in TemplateIDS
                             CopyTemplateSubTemplates(folderfrom, folderto);
@@ -642,7 +642,7 @@ namespace CompressTemplates
                     string fword = "";
                     int n;
                     // The profile name is the file name without its last extension.
-                    n = strprf.LastIndexOf('\\');
+                    n = strprf.LastIndexOfAny(new char[] { '\\', Path.DirectorySeparatorChar });
                     if (n > 0 && n < strprf.Length)
                     {
                         s = strprf.Substring(n + 1, strprf.Length - n - 1);
