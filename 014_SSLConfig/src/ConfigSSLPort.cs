@@ -195,9 +195,7 @@ namespace SSLConfig
                             invalidPort = true;
                             break;
                         }
-                        // A non-numeric port throws FormatException before the range check and
-                        // aborts the whole run.
-                        if (Convert.ToInt32(portNumber) < 1024 || Convert.ToInt32(portNumber) > 65535)
+                        if (!Regex.IsMatch(portNumber, portPattern) || Convert.ToInt32(portNumber) < 1024 || Convert.ToInt32(portNumber) > 65535)
                         {
                             Console.WriteLine("Enter Port Number between 1024 to 65535.");
                             --i;
@@ -269,7 +267,7 @@ namespace SSLConfig
 
             foreach (int i in portNumberList)
             {
-                string execcommand = "netsh http add sslcert ipport=" + getIp + ":" + i + " certhash=" + certHash + " appid =" + appID;
+                string execcommand = "netsh http add sslcert ipport=" + getIp + ":" + i + " certhash=" + certHash + " appid=" + appID;
                 process.StandardInput.WriteLine(execcommand);
             }
 
@@ -298,7 +296,7 @@ namespace SSLConfig
             foreach (int i in portNumberList) {
                 // Each entered port yields one delete command for ip:port; certificate and appid
                 // are not needed to remove a binding.
-                string execcommand = "Netsh http delete sslcert ipport =" + getIp + ":" + i ;
+                string execcommand = "Netsh http delete sslcert ipport=" + getIp + ":" + i ;
                 process.StandardInput.WriteLine(execcommand);
             }
 
