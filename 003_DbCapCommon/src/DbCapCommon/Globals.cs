@@ -22,6 +22,15 @@ namespace DbCapCommon
         /// </summary>
         public const int LogLevel3 = 2;
 
+        /// <summary>
+        /// Action levels named for the event log; EVENTLOGALL logs at the first level, like the
+        /// other entry messages.
+        /// </summary>
+        public enum EVENTLOGLEVELS
+        {
+            EVENTLOGALL = LogLevel1,
+        }
+
         static private string m_servicename = "";
 
         static public string ServiceName
@@ -561,12 +570,20 @@ namespace DbCapCommon
             }
         }
 
-        static public void LogServerEvent(string msg, bool balwaysstdout, int nactionlevel)
+        static public void LogServerEvent(string msg, bool balwaysstdout, int nactionlevel = LogLevel1)
         {
             LogServerEvent("", "", "", msg, balwaysstdout, nactionlevel);
         }
 
-        static public void LogServerEvent(string remoteaddress, string sidstring, string username, string msg, bool balwaysstdout, int nactionlevel)
+        /// <summary>
+        /// An event flagged with an event type (an error) is logged at the first level.
+        /// </summary>
+        static public void LogServerEvent(string msg, bool balwaysstdout, EventType type)
+        {
+            LogServerEvent(msg, balwaysstdout, LogLevel1);
+        }
+
+        static public void LogServerEvent(string remoteaddress, string sidstring, string username, string msg, bool balwaysstdout, int nactionlevel = LogLevel1)
         {
             int loglevel = 0;
             int currentlevel = 0;

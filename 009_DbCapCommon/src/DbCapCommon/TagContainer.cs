@@ -4,13 +4,13 @@ namespace DbCapCommon {
     using System.IO;
 
     public class TagContainer {
-        private List<Tag> m_tags;
+        private List<admTag> m_tags;
         private string m_name;
         public string Name {
             get { return m_name; }
             set { m_name = value; }
         }
-        public List<Tag> Tags {
+        public List<admTag> Tags {
             get { return m_tags; }
             set { m_tags = value; }
         }
@@ -18,16 +18,16 @@ namespace DbCapCommon {
 
         public TagContainer() {
             m_name = null;
-            m_tags = new List<Tag>();
+            m_tags = new List<admTag>();
         }
         /// <summary>
         /// Copies the list so later changes to the caller's list do not affect this container; the
         /// Tag objects themselves are shared. A null list throws.
         /// </summary>
-        public TagContainer(string name, List<Tag> objtags) {
+        public TagContainer(string name, List<admTag> objtags) {
             m_name = name;
-            m_tags = new List<Tag>();
-            foreach(Tag objtag in objtags) {
+            m_tags = new List<admTag>();
+            foreach(admTag objtag in objtags) {
                 m_tags.Add(objtag);
             }
         }
@@ -50,7 +50,7 @@ namespace DbCapCommon {
                         // Lines with no colon, or with a colon in the first position, are skipped
                         // silently. A value may itself contain colons and may be empty.
                         if(pos > 0 && pos < strline.Length) {
-                            Tag objtag = new Tag();
+                            admTag objtag = new admTag();
                             objtag.Name = strline.Substring(0, pos);
                             objtag.Value = strline.Substring(pos + 1, strline.Length - (pos + 1));
                             m_tags.Add(objtag);
@@ -73,7 +73,7 @@ namespace DbCapCommon {
                 return null;
             }
             string tags = "";
-            foreach(Tag objtag in objtags.Tags) {
+            foreach(admTag objtag in objtags.Tags) {
                 if(tags != "") {
                     tags += "\n";
                 }
@@ -91,7 +91,7 @@ namespace DbCapCommon {
                 using(StreamWriter objsw = File.CreateText(FileName)) {
 
                     objsw.WriteLine(m_name);
-                    foreach(Tag objTag in m_tags) {
+                    foreach(admTag objTag in m_tags) {
                         if(objTag.Value != null && objTag.Value != "") {
                             objsw.WriteLine(objTag.Name + ":" + objTag.Value);
                         }

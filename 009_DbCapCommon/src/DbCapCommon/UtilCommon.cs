@@ -47,7 +47,7 @@ namespace DbCapCommon
 
     }
 
-    public class Tag
+    public class admTag
     {
 
         private int m_status;
@@ -81,7 +81,7 @@ namespace DbCapCommon
         /// Starts with status 0 and empty strings, so no property reads as null until one is
         /// assigned.
         /// </summary>
-        public Tag()
+        public admTag()
         {
             m_status = 0;
             m_value = "";

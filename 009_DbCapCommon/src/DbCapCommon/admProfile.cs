@@ -3,7 +3,7 @@ namespace DbCapCommon {
 
     public class admProfile {
         private List<admField> m_fields = new List<admField>();
-        private List<admdbcStateData> m_dbcstates = new List<admdbcStateData>();
+        private List<dbcState> m_dbcstates = new List<dbcState>();
         private string m_name = "";
         private string m_displayname = "";
         private List<string> m_onholdreasons = new List<string>();
@@ -19,7 +19,7 @@ namespace DbCapCommon {
             set { m_deletereasons = value; } 
         }
 
-        public List<admdbcStateData> DbcStates {
+        public List<dbcState> DbcStates {
             get { return m_dbcstates; }
             set { m_dbcstates = value; }
         }
@@ -72,7 +72,7 @@ namespace DbCapCommon {
                 numdbcstates = tmpint;
             }
             for(int i = 0; i < numdbcstates; i++) {
-                admdbcStateData objState = new admdbcStateData();
+                dbcState objState = new dbcState();
                 objState.SetData(strdata, ref dataidx);
                 m_dbcstates.Add(objState);
             }

@@ -1,5 +1,5 @@
 namespace DbCapCommon {
-    public class admdbcStateData {
+    public class dbcState {
         private int m_state;
 		private string m_tbcdisplaymessage = "";
 		private string m_onholddisplaymessage = "";

@@ -36,6 +36,13 @@ namespace DbAuditServer
         GetAuditEvents = 7,
         UploadCaptureProfileInfo = 8,
         /// <summary>
+        /// Audit categories that an audited event carries: Control for software start and stop,
+        /// System for service logon and logoff, DbAudit for document events.
+        /// </summary>
+        Control = 9,
+        System = 10,
+        DbAudit = 11,
+        /// <summary>
         /// Negative value marks an unrecognised type.
         /// </summary>
         Invalid = -1,
