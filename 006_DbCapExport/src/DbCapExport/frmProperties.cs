@@ -12,7 +12,6 @@ using System.Configuration;
 
 using System.Data;
 
-using DbRemoteLib;
 
 #endregion
 

@@ -1,8 +1,6 @@
 using FREngine;
 using DbCapCommon;
-using DbCapGlobal;
 using OCRData;
-using DbCapCommon.Licensing;
 
 namespace DbCapOCRServer
 {

@@ -11,10 +11,7 @@ using System.Threading;
 using V1ServiceMgr;
 using QuaneRo;
 using FREngine;
-using DbCapTracing;
 using DbCapCommon;
-using DbCapCommon.Licensing;
-using DbCapGlobal;
 using OCRData;
 using DbAuditDLL;
 
