@@ -223,3 +223,43 @@ public class DbCapCommonTests : IDisposable
         }
     }
 }
+
+[Collection("Registry")]
+public class DbCapCommonLogTests
+{
+    [Fact]
+    public void Globals_ServerLog_KeepsActionLevelsAndCallForms()
+    {
+        const string key = @"HKEY_LOCAL_MACHINE\SOFTWARE\Version One\DbCapture Server\Default";
+        string dir = Path.Combine(Path.GetTempPath(), "dbcaplog_" + Guid.NewGuid().ToString("N"));
+        object keep = Microsoft.Win32.Registry.GetValue(key, "QueueDir", null);
+        string keeplevel = Globals.LogLevel, keepname = Globals.ServiceName;
+        try
+        {
+            Microsoft.Win32.Registry.SetValue(key, "QueueDir", dir);
+            Globals.LogLevel = "1";
+            Globals.ServiceName = "Svc";
+            Globals.LogServerEvent("two args", false);
+            Globals.LogServerEvent("addr", "sid", "fred", "five args", true);
+            Globals.LogServerEvent("failed", true, EventType.Error);
+            Globals.LogServerEvent("chatty", true, 2);
+            string log = File.ReadAllText(Path.Combine(dir, "logs", DateTime.Now.ToString("ddMMyyyy") + "Svc.log"));
+            Assert.Contains("two args", log);
+            Assert.Contains("sid:addr:fred five args", log);
+            Assert.Contains("failed", log);
+            Assert.DoesNotContain("chatty", log);
+        }
+        finally
+        {
+            Globals.LogLevel = keeplevel;
+            Globals.ServiceName = keepname;
+            if (keep != null)
+                Microsoft.Win32.Registry.SetValue(key, "QueueDir", keep);
+            else
+                using (var k = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Version One\DbCapture Server\Default", true))
+                    k.DeleteValue("QueueDir", false);
+            if (Directory.Exists(dir))
+                Directory.Delete(dir, true);
+        }
+    }
+}
