@@ -225,7 +225,7 @@ public class DbCapCommonTests : IDisposable
 }
 
 [Collection("Registry")]
-public class DbCapCommonLogTests
+public class DbCapCommonTestsRegistry
 {
     [Fact]
     public void Globals_ServerLog_KeepsActionLevelsAndCallForms()
