@@ -8,10 +8,8 @@ using VBA;
 using QuaneRo;
 using System.Reflection;
 using System.Diagnostics;
-using Interop.DbCaptureCom;
 using System.Runtime.InteropServices;
 using System.IO;
-using DbCaptureInstallServer;
 using V1DocumentList;
 using DbCapCommon;
 

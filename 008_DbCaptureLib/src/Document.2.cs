@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using DbCapCommon;
 using DbCapRemote;
-using Interop.DbCaptureCom;
 
 namespace DbCaptureLib
 {

@@ -15,3 +15,20 @@ namespace DbCaptureLib
     }
 
 }
+
+namespace DbCaptureLib
+{
+    /// <summary>
+    /// A document's pseudo field, line pseudo or doc end mark: a named value at a place on a page.
+    /// </summary>
+    public class DocumentPseudo : IDocumentData
+    {
+        public string Name { get; set; } = "";
+        public string Value { get; set; } = "";
+        public int Left { get; set; }
+        public int Top { get; set; }
+        public int Width { get; set; }
+        public int Height { get; set; }
+        public int DataLocation { get; set; }
+    }
+}

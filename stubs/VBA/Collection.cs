@@ -1,0 +1,36 @@
+// Stand-in for VBA.Collection of the VB6 runtime (the 1-based collection the background engine
+// hands back): the members DbCaptureLib calls, handed on to Microsoft.VisualBasic.Collection.
+using System.Collections;
+
+namespace VBA
+{
+    public class Collection : IEnumerable
+    {
+        private readonly Microsoft.VisualBasic.Collection m_items = new Microsoft.VisualBasic.Collection();
+
+        public int Count()
+        {
+            return m_items.Count;
+        }
+
+        /// <summary>
+        /// Removes the item at a 1-based index, or under a string key.
+        /// </summary>
+        public void Remove(ref object index)
+        {
+            if (index is string key)
+            {
+                m_items.Remove(key);
+            }
+            else
+            {
+                m_items.Remove(System.Convert.ToInt32(index));
+            }
+        }
+
+        public IEnumerator GetEnumerator()
+        {
+            return m_items.GetEnumerator();
+        }
+    }
+}
