@@ -511,5 +511,43 @@ namespace DbCaptureLib
                 }
         }
 
+
+        /// <summary>
+        /// Audit the OCR server unpacking a queued document into its pages.
+        /// </summary>
+        public static bool DbAuditUnpack(QueueEntry qeo, Document doc)
+        {
+            return DbAuditOCRServerEvent(qeo, doc, DbAuditDLL.AuditClient.ActionTypes.UnpackDocument, "Document unpacked ", qeo.PageCount, null);
+        }
+
+        /// <summary>
+        /// Audit the OCR server recognising a document's pages; the payload carries the pages
+        /// OCR'd and the licence count left (-1 when unknown).
+        /// </summary>
+        public static bool DbAuditOCR(QueueEntry qeo, Document doc, Int32 pagecount, Int32 countleft)
+        {
+            return DbAuditOCRServerEvent(qeo, doc, DbAuditDLL.AuditClient.ActionTypes.OCRDocument, "Document OCR performed ", pagecount, "<CountLeft>" + countleft + "</CountLeft>");
+        }
+
+        static bool DbAuditOCRServerEvent(QueueEntry qeo, Document doc, AuditClient.ActionTypes action, string text, Int32 pagecount, string extra)
+        {
+            try
+            {
+                if (dbaudit == null)
+                    return true;
+
+                string payload = GenerateReprocessPayload(doc, pagecount);
+                if (extra != null)
+                    payload = payload.Replace("</PageCount>", "</PageCount>" + extra);
+
+                return AuditDocumentEvent(doc, DbAuditServer.MessageType.DbAudit, DateTime.Now, "DbCapture", null, null,
+                    action, qeo.DocId, null, null, text + qeo.DocId, payload);
+            }
+            catch (Exception e)
+            {
+                Globals.LogServerEvent("DbAudit " + action + " log message failed: " + e.Message, true, 1);
+                return false;
+            }
+        }
     }
 }

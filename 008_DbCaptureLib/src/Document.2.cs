@@ -961,7 +961,7 @@ namespace DbCaptureLib
             {
                 // Only tags that are auto-templated, are not tables, and have no region yet are
                 // given a zone, so existing regions are never overwritten.
-                if (objtag.Extraction != null && objtag.Extraction.AutoTemplate == 1 && objtag.DataType != DbCapCommon.DataTypes.Table && objtag.Extraction.Region == null)
+                if (objtag.Extraction != null && objtag.Extraction.AutoTemplate == 1 && objtag.DataType != (int)DbCapCommon.DataTypes.Table && objtag.Extraction.Region == null)
                 {
 
                     objcandidate = FindBestCandidate(objtag);

@@ -1520,7 +1520,7 @@ namespace DbCaptureLib
                 return false;
             }
 
-            bval = this.EngineIf.dbcsRollBackTemplate(this.m_comengine, ref strerrmsg);
+            bval = EngineIf.dbcsRollBackTemplate(this.m_comengine, ref strerrmsg);
             if (!bval)
             {
                 return false;

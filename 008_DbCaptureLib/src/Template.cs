@@ -315,13 +315,22 @@ namespace DbCaptureLib
             }
         }
 
-        public int DAInvoicesOverride { get { return m_daforinvoices; } }
+        public DAInvoicesMode DAInvoicesOverride { get { return (DAInvoicesMode)m_daforinvoices; } }
         public AbbyyCRMMode AbbyyCRMOverride { get { return m_abbyy_crm_mode; } }
 
         /// <summary>
         /// CRM_Default (-1) means no crm flag file was found beside the template. The other values
         /// correspond to the .crm_* files checked in Read.
         /// </summary>
+        /// <summary>
+        /// The .neverDA / .alwaysDA flag files found beside the template; -1 (none) has no name.
+        /// </summary>
+        public enum DAInvoicesMode : int
+        {
+            DAInvoices_off = 0,
+            DAInvoices_on = 1
+        }
+
         public enum AbbyyCRMMode : int
         {
             CRM_Default = -1,

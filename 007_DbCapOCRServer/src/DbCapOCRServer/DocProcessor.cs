@@ -730,19 +730,19 @@ namespace DbCapOCRServer
                 }
                 switch (objtemplate.AbbyyCRMOverride)
                 {
-                    case Template.AbbyyCRMMode.eAuto:
+                    case Template.AbbyyCRMMode.CRM_Auto:
                         Globals.LogMessage("Setting ContentReuseMode to Auto");
                         ocrproperties.m_crm_mode = SourceContentReuseModeEnum.SCRM_Auto;
                         change_ocr_server_settings_for_template_override = true;
                         break;
                                                 
-                    case Template.AbbyyCRMMode.eContentOnly:
+                    case Template.AbbyyCRMMode.CRM_ContentOnly:
                         Globals.LogMessage("Setting ContentReuseMode to ContentOnly");
                         ocrproperties.m_crm_mode = SourceContentReuseModeEnum.SCRM_StrictContentReuse;
                         change_ocr_server_settings_for_template_override = true;
                         break;
                                                 
-                    case Template.AbbyyCRMMode.eDoNotReuse:
+                    case Template.AbbyyCRMMode.CRM_DoNotReuse:
                         Globals.LogMessage("Setting ContentReuseMode to DoNotReuse");
                         ocrproperties.m_crm_mode = SourceContentReuseModeEnum.SCRM_DoNotReuse;
                         change_ocr_server_settings_for_template_override = true;
