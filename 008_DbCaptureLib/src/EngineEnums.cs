@@ -33,18 +33,3 @@ namespace DbCaptureLib
         dbdlUseDefaultProperty = -100
     }
 }
-
-namespace DbCapCommon
-{
-    /// <summary>
-    /// The data entry types of a field, tag or line cell (their DataType). edtUseDefault is -100,
-    /// the "use the default" value that Extraction and LineHeader start with.
-    /// </summary>
-    public enum DataEntryTypes
-    {
-        edtUseDefault = -100,
-        edtString = 0, edtNumeric, edtDefaultDate, edtDefaultAmount, edtPostcode, edtUSADate1,
-        edtUSADate2, edtUSADate3, edtUSADate4, edtUSADate5, edtUSADate6, edtUSADate7, edtUSADate8,
-        edtUSAAmount, edtAlphaNumeric
-    }
-}
