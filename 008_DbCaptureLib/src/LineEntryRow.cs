@@ -28,12 +28,13 @@ namespace DbCaptureLib
     /// </summary>
     public class LineEntryRow
     {
+        private Document m_document;
+
         public LineEntryRow(Document document)
         {
-            Document = document;
+            m_document = document;
         }
 
-        public Document Document { get; set; }
         public List<LineItemData> LineItems { get; set; } = new List<LineItemData>();
         public int Location { get; set; }
         public int Status { get; set; }

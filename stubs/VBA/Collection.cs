@@ -14,18 +14,11 @@ namespace VBA
         }
 
         /// <summary>
-        /// Removes the item at a 1-based index, or under a string key.
+        /// Removes the item at a 1-based index.
         /// </summary>
         public void Remove(ref object index)
         {
-            if (index is string key)
-            {
-                m_items.Remove(key);
-            }
-            else
-            {
-                m_items.Remove(System.Convert.ToInt32(index));
-            }
+            m_items.Remove(System.Convert.ToInt32(index));
         }
 
         public IEnumerator GetEnumerator()
