@@ -3770,7 +3770,7 @@ namespace DbCaptureLib
             if (this.m_comengine != null)
             {
                 EngineIf.dbcsCloseSession(m_comengine);
-                Marshal.FinalReleaseComObject(m_comengine);
+                if (Marshal.IsComObject(m_comengine)) Marshal.FinalReleaseComObject(m_comengine);
                 this.m_comengine = null;
                 System.GC.Collect();
             }

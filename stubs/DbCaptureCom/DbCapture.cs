@@ -252,6 +252,7 @@ namespace DbCaptureCom
                     Append("pg", new object[] { page.FrontName, page.FrontPosition, page.FrontRotation, page.BackName ?? "", page.BackPosition, page.BackRotation });
                 }
             }
+            Put(Count("pg"), "doc", 3);    // the last sheet index, 1-based
             m_savedtemplate = Part(TemplateKinds);
             strrejectmsg = S("rej", docid);
             return true;
