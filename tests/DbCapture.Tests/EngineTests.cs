@@ -76,6 +76,8 @@ public class EngineTests : IDisposable
         Assert.True(session.AcceptDocument(101, 0, ref err), err);
         QueueEntry qe = Entry();
         Assert.Equal(new object[] { 3, true, "INV" }, new object[] { qe.DBCState, qe.ManuallyAccepted, qe.DbCaptureProfile });
+        session.CloseSession();
+        Assert.False(session.COMAvailable(ref err));
     }
 
     [Fact]
