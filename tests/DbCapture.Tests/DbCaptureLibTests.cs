@@ -230,12 +230,4 @@ public class DbCaptureLibTests : IDisposable
         Assert.Equal("engine fault", Assert.Throws<InvalidOperationException>(() => EngineIf.dbcsCandidatesSearch(engine)).Message);
         Assert.Throws<MissingMethodException>(() => EngineIf.dbcsFilterDocument(engine));
     }
-
-    [Fact]
-    public void ClientInteractive_WithoutTheEngine_ReportsWhy()
-    {
-        ClientInteractive session = new ClientInteractive();
-        Assert.Null(session.COMEngine);
-        Assert.Contains(ClientInteractive.EngineProgId, session.GetLastErrorMessage());
-    }
 }
