@@ -14,6 +14,12 @@ namespace DbCaptureLib
     /// </summary>
     public class DBaseApi
     {
+        /// <summary>Queue.locked_state: free, held by a client, being OCR'd, claimed by an OCR server's batch
+        /// (007's Globals.DBaseLockState named them DOC_UNLOCKED, _LOCKED_TO_CLIENT, _LOCKED_TO_BACKPROC, _INTEND_TO_LOCK).</summary>
+        public enum LockState { eDBCUnlocked = 0, eDBCLocked_Client = 1, eDBCLocked_OCRToUnlocked = 2, eDBCLocked_OCR = 3 }
+        /// <summary>Queue.dbc_state of a document waiting for OCR.</summary>
+        public enum DBCState { eDBCValid = 0 }
+
         /// <summary>
         /// Create a new Database on a SQL Server Instance
         /// </summary>

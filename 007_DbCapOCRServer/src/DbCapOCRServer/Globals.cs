@@ -25,18 +25,6 @@ namespace DbCapOCRServer {
     // the document processor threads
     public static DocProcessor[] gbprocessors;
 
-    #region DBaseLockState
-
-    public enum DBaseLockState { DOC_UNLOCKED, DOC_LOCKED_TO_CLIENT, DOC_LOCKED_TO_BACKPROC, DOC_INTEND_TO_LOCK }
-
-    #endregion
-
-    #region DepositTypes
-
-    public enum DepositTypes { DT_DL = 1, DT_PDF = 2, DT_TIF = 3, DT_JPG = 4 }
-
-    #endregion
-
     #region PageRangeConst
 
     public enum PageRangeConst { CONST_FRONT_PAGE = 0x0001, CONST_BACK_PAGE = 0x0002, CONST_MID_PAGE = 0x0004, CONST_REVERSE_SIDE = 0x0008 }

@@ -249,6 +249,7 @@ namespace DbCapOCRServer
                 {
                     // The figures come from the locally stored licence data, not the engine
                     // licence; only the refresh period is read from the engine.
+                    LicenseSettings.today = DateTime.Now;
                     LicenseSettings.serialNumber = "V1OpenLicense";
                     LicenseSettings.version = "VOL.0.1";
                     LicenseSettings.hasExpiry = true;
@@ -257,7 +258,7 @@ namespace DbCapOCRServer
                     // Can be negative when more pages were used than allowed, and the exhausted
                     // alert then fires.
                     LicenseSettings.volumeRemaining = NISLicenseLocalStorage.LicenseData.countValueWithTopup - NISLicenseLocalStorage.LicenseData.usedCount;
-                    LicenseSettings.refreshPeriod = lic.get_VolumeRefreshingPeriod(FREngine.LicenseCounterTypeEnum.LCT_PagesCounter);
+                    LicenseSettings.refreshPeriod = lic.get_VolumeRefreshingPeriod(FREngine.LicenseCounterTypeEnum.LCT_Pages);
                 }
                 GetRefreshDetails(LicenseSettings.refreshPeriod, LicenseSettings.today,
                                   out LicenseSettings.refreshPeriodName, out LicenseSettings.refreshDay);
