@@ -146,7 +146,7 @@ namespace FREngine
                 {
                     if (count > 1) image.SelectActiveFrame(FrameDimension.Page, i);
                     var page = new Bitmap(image);
-                    page.SetResolution(image.HorizontalResolution, image.VerticalResolution);
+                    ImageDocument.SetResolution(page, image.HorizontalResolution, image.VerticalResolution);
                     pages.Add(page);
                 }
             }
@@ -161,7 +161,7 @@ namespace FREngine
                 case RotationTypeEnum.RT_Upsidedown: page.RotateFlip(RotateFlipType.Rotate180FlipNone); break;
                 case RotationTypeEnum.RT_CounterClockwise: page.RotateFlip(RotateFlipType.Rotate270FlipNone); break;
             }
-            if (mode.OverwriteResolution) page.SetResolution(mode.XResolutionToOverwrite, mode.YResolutionToOverwrite);
+            if (mode.OverwriteResolution) ImageDocument.SetResolution(page, mode.XResolutionToOverwrite, mode.YResolutionToOverwrite);
             return mode.DiscardColorImage ? ImageDocument.BlackAndWhite(page) : page;
         }
     }
@@ -177,12 +177,18 @@ namespace FREngine
         public void Modify(ImageModification modification)
         {
             var resized = new Bitmap(Bitmap, Math.Max(1, (int)Math.Round(Bitmap.Width * modification.StretchRatio)), Math.Max(1, (int)Math.Round(Bitmap.Height * modification.StretchRatio)));
-            resized.SetResolution(Bitmap.HorizontalResolution, Bitmap.VerticalResolution);
+            SetResolution(resized, Bitmap.HorizontalResolution, Bitmap.VerticalResolution);
             Bitmap.Dispose();
             Bitmap = resized;
         }
 
-        public void ChangeResolution(int resolution) { Bitmap.SetResolution(resolution, resolution); }
+        public void ChangeResolution(int resolution) { SetResolution(Bitmap, resolution, resolution); }
+
+        // A file may give no resolution (0), which GDI+ does not take.
+        internal static void SetResolution(Bitmap bitmap, float x, float y)
+        {
+            if (x > 0 && y > 0) bitmap.SetResolution(x, y);
+        }
 
         internal static int[] Pixels(Bitmap bitmap)
         {
@@ -209,7 +215,7 @@ namespace FREngine
             BitmapData bits = bw.LockBits(new Rectangle(0, 0, bw.Width, bw.Height), ImageLockMode.WriteOnly, PixelFormat.Format32bppArgb);
             Marshal.Copy(pixels, 0, bits.Scan0, pixels.Length);
             bw.UnlockBits(bits);
-            bw.SetResolution(page.HorizontalResolution, page.VerticalResolution);
+            SetResolution(bw, page.HorizontalResolution, page.VerticalResolution);
             page.Dispose();
             return bw;
         }

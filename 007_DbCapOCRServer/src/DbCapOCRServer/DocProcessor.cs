@@ -420,6 +420,7 @@ namespace DbCapOCRServer
                                     // of posting the counts.
                                     var request = (HttpWebRequest)WebRequest.Create(url);
                                     var response = (HttpWebResponse)request.GetResponse();
+                                    response.Close();
                                     nisCall(baseUrl + "ocrLicenseVerification/" + clientID);
                                 }
                             }
@@ -2006,6 +2007,7 @@ namespace DbCapOCRServer
                             string url = baseUrl + clientID;
                             var request = (HttpWebRequest)WebRequest.Create(url);
                             var response = (HttpWebResponse)request.GetResponse();
+                            response.Close();
                             nisCall(baseUrl + clientID);
                             //
                             // Droping Un-Packed document to OCR service at this point
@@ -2270,6 +2272,7 @@ namespace DbCapOCRServer
                             string url = baseUrl + clientID;
                             var request = (HttpWebRequest)WebRequest.Create(url);
                             var response = (HttpWebResponse)request.GetResponse();
+                            response.Close();
                             nisCall(baseUrl + clientID);
                             //
                             // Droping Un-Packed document to OCR service at this point

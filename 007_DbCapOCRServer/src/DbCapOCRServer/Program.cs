@@ -9,6 +9,7 @@ using System.Configuration;
 using System.Threading;
 
 using V1ServiceMgr;
+using DbCaptureLib;
 using QuaneRo;
 using FREngine;
 using DbCapTracing;

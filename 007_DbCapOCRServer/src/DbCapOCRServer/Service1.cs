@@ -3,6 +3,7 @@ using System.Text;
 using System.Net;
 using System.IO;
 using System.ServiceProcess;
+using DbCaptureLib;
 using QuaneRo;
 using System.Windows.Forms;
 using System.Configuration;
