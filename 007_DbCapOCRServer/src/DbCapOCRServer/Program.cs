@@ -12,10 +12,7 @@ using V1ServiceMgr;
 using DbCaptureLib;
 using QuaneRo;
 using FREngine;
-using DbCapTracing;
 using DbCapCommon;
-using DbCapCommon.Licensing;
-using DbCapGlobal;
 using OCRData;
 using DbAuditDLL;
 
