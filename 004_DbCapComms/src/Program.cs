@@ -96,7 +96,7 @@ namespace DbCapComms
         {
             //Separate file path from filename
             int n;
-            n = filename.LastIndexOf("\\");
+            n = filename.LastIndexOf(Path.DirectorySeparatorChar);
             string strfilename = "";
             string path = filename;
             if (n >= 0 && n < filename.Length)

@@ -42,8 +42,8 @@ namespace DbCaptureLib
         {
             // Both settings are read from the same machine-wide key; an empty default means an
             // absent value disables auditing.
-            string auditserver = QuaneRo.RegEdit.GetSetting("HKEY_LOCAL_MACHINE\\SOFTWARE\\Contoso Imaging\\DbCapture Server\\Default", "AuditServer", "");
-            string auditPortAsStr = QuaneRo.RegEdit.GetSetting("HKEY_LOCAL_MACHINE\\SOFTWARE\\Contoso Imaging\\DbCapture Server\\Default", "AuditPort", "");
+            string auditserver = QuaneRo.RegEdit.GetSetting("HKEY_LOCAL_MACHINE\\SOFTWARE\\ElviRa\\DbCapture Server\\Default", "AuditServer", "");
+            string auditPortAsStr = QuaneRo.RegEdit.GetSetting("HKEY_LOCAL_MACHINE\\SOFTWARE\\ElviRa\\DbCapture Server\\Default", "AuditPort", "");
             Int32 auditport = 0;
             // A missing server name, missing port or non-numeric port leaves dbaudit as it was,
             // null on first use, which turns auditing off: every audit call then returns true
