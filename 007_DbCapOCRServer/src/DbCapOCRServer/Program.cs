@@ -250,7 +250,7 @@ namespace DbCapOCRServer
         public static void ServiceNameFromFile(string filename, ref string servicename)
         {
             int i = 0;
-            i = filename.LastIndexOf("\\");
+            i = filename.LastIndexOf(Path.DirectorySeparatorChar);
 
             string basefile = "";
             string tempfile = filename;
