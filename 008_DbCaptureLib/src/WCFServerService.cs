@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.ServiceModel;
 using System.Windows.Forms;
+using System.Xml;
 using QuaneRo;
 
 namespace DbCaptureLib
@@ -9,15 +10,20 @@ namespace DbCaptureLib
     public class wcfServerService
     {
         private const string Alias = "DbCaptureWCF";
+        private const int MaxMessageSize = 100000000;
         
         /// <summary>
         /// The "protocol" app setting picks the binding, compared without case; on success host is
-        /// open, on any failure host is null and false is returned.
+        /// open, on any failure host is null and false is returned. The binding, built as the clients
+        /// build theirs (Mono builds no WSHttpBinding from configuration and shares a port only between
+        /// endpoints of one binding), carries the session contract at the base address and file transfer at
+        /// .../FileTransfer.
         /// </summary>
         public static bool ServerWcf(string serverName, int port, ref ServiceHost host, ref string errMsg)
         {
             try
             {
+                System.ServiceModel.Channels.Binding binding;
                 if (Convert.ToString(System.Configuration.ConfigurationSettings.AppSettings["protocol"]).ToLower() == Convert.ToString("TCP").ToLower())
                 {   
                     var netendpoint = "net.tcp://" + serverName + ":" + port + "/DbCaptureWCF" ;                    
@@ -25,13 +31,12 @@ namespace DbCaptureLib
                     var baseAddress = new Uri(netendpoint);
 
                     host = new ServiceHost(typeof(WCFClient), baseAddress);
-
+                    binding = new NetTcpBinding(SecurityMode.None) { MaxReceivedMessageSize = MaxMessageSize, ReaderQuotas = XmlDictionaryReaderQuotas.Max };
                 }
                 else if (Convert.ToString(System.Configuration.ConfigurationSettings.AppSettings["protocol"]).ToLower() == Convert.ToString("HTTP").ToLower())
                 {
-                    // These binding objects name configurations in the config file but are never
-                    // passed to the host, so endpoints come from config for the service type.
-                    WSHttpBinding wsHttpBinding = new WSHttpBinding("wsHttpBindingConfiguration");
+                    WSHttpBinding wsHttpBinding = new WSHttpBinding(SecurityMode.None, true) { MaxReceivedMessageSize = MaxMessageSize, ReaderQuotas = XmlDictionaryReaderQuotas.Max };
+                    binding = wsHttpBinding;
 
                     var baseAddress = new Uri("http://" + serverName + ":" + port + "/DbCaptureWCF");
 
@@ -39,7 +44,8 @@ namespace DbCaptureLib
                 }
                 else if (Convert.ToString(System.Configuration.ConfigurationSettings.AppSettings["protocol"]).ToLower() == Convert.ToString("HTTPS").ToLower())
                 {
-                    var customHttpsBinding = new System.ServiceModel.Channels.CustomBinding("customHttpsBindingConfiguration");
+                    var customHttpsBinding = new WSHttpBinding(SecurityMode.Transport, true) { MaxReceivedMessageSize = MaxMessageSize, ReaderQuotas = XmlDictionaryReaderQuotas.Max };
+                    binding = customHttpsBinding;
 
                     var baseAddress = new Uri("https://" + serverName + ":" + port + "/DbCaptureWCF");
 
@@ -56,6 +62,8 @@ namespace DbCaptureLib
                 }
 
                 // Open is reached only when one of the three branches assigned host.
+                host.AddServiceEndpoint(typeof(DbCapCommon.IWCFClient), binding, "");
+                host.AddServiceEndpoint(typeof(DbCapCommon.IWCFFileTransfer), binding, "FileTransfer");
                 host.Open();
                 return true;
             }
