@@ -39,26 +39,3 @@ namespace DbCapOCRServer
 		public static NISLicenseDetails LicenseData = new NISLicenseDetails();
 	}
 }
-
-namespace System.Net
-{
-	/// <summary>
-	/// Constants that alias the framework enum members, so code can refer to these protocol values
-	/// by these class names.
-	/// </summary>
-	public static class SecurityProtocolTypeExtensions
-	{
-		public const SecurityProtocolType Tls12 = SecurityProtocolType.Tls12;
-		public const SecurityProtocolType Tls11 = SecurityProtocolType.Tls11;
-		public const SecurityProtocolType SystemDefault = SecurityProtocolType.SystemDefault;
-	}
-}
-
-namespace System.Security.Authentication
-{
-	public static class SslProtocolsExtensions
-	{
-		public const SslProtocols Tls12 = SslProtocols.Tls12;
-		public const SslProtocols Tls11 = SslProtocols.Tls11;
-	}
-}
