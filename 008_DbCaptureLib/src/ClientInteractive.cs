@@ -960,6 +960,12 @@ namespace DbCaptureLib
                 strerrmsg = "Incorrect document data format, inconsistant collection sizes";
                 return false;
             }
+            // each queue slot as its values (docid, date scanned, dbc state, reject), each profile as the client reads it
+            for (int i = 0; i < queuearr.Length; i++)
+            {
+                queue.Add(((string)queuearr.GetValue(i)).Split('\n'));
+                profiles.Add(FindProfile((string)tplarr.GetValue(i)).GetData(m_clientversion));
+            }
             string resttodo;
             string status;
             string statusmsg;

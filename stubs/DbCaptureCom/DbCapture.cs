@@ -258,7 +258,30 @@ namespace DbCaptureCom
             return true;
         }
 
-        // A queue listing: the doc ids, "<state>\n<hold message>" and the profile of each entry.
+        // The document data (<docid>.DAT) of a profile's document: its tags, from the deposit.
+        private static string DatFile(int docid)
+        {
+            return Path.Combine(QueueDir, docid.ToString(), docid + ".DAT");
+        }
+
+        private static Profile ReadProfile(string name, ref string strerrmsg)
+        {
+            Profile profile = new Profile();
+            return profile.Read(Path.Combine(RegEdit.GetSetting(Settings, "ProfileDir", ""), name + ".dbcp"), ref strerrmsg) ? profile : null;
+        }
+
+        // Four lines a tag (name, value, status, message), each after a line break.
+        private static string DepositTags(int docid, string profilename)
+        {
+            string err = "";
+            Profile profile = ReadProfile(profilename, ref err);
+            Document doc = profile == null ? null : new Document(profile);
+            if (doc == null || !doc.Read(DatFile(docid), ref err)) return "";
+            return string.Concat(doc.Tags.Cast<DbCaptureLib.Tag>().Select(t => "\n" + t.Name + "\n" + t.Value + "\n" + t.Status + "\n" + t.StatusMessage));
+        }
+
+        // A queue listing: "<docid>\n<date scanned, seconds>\n<state>\n<reject>", "<state>\n<hold message>"
+        // followed by the document's tags, and the profile of each entry.
         private bool List(ref Array queue, ref Array documents, ref Array profiles, ref string strerrmsg)
         {
             List<string> ids = new List<string>(), docs = new List<string>(), names = new List<string>();
@@ -266,8 +289,8 @@ namespace DbCaptureCom
             {
                 QueueEntry qe = ReadEntry(docid, ref strerrmsg);
                 if (qe == null) continue;
-                ids.Add(qe.DocId);
-                docs.Add(qe.DBCState + "\n" + (qe.Reject ? S("rej", docid) : ""));
+                ids.Add(string.Join("\n", qe.DocId, V1Date.ConvertDateToSeconds(qe.DateScanned), qe.DBCState, qe.Reject));
+                docs.Add(qe.DBCState + "\n" + (qe.Reject ? S("rej", docid) : "") + DepositTags(docid, qe.DbCaptureProfile));
                 names.Add(qe.DbCaptureProfile);
             }
             queue = ids.ToArray();
@@ -470,6 +493,12 @@ namespace DbCaptureCom
         // This stand-in locks no documents, so there is nothing to unlock.
         public bool dbcsSQLUnLockDocument(ref int ndocid, ref string strmsg) { return true; }
 
+        // The lock-out data of a document nobody holds (item 0 is "1" only for a locked one).
+        private static string[] NotLocked
+        {
+            get { return new[] { "0", "0", "" }; }
+        }
+
         public bool dbcsAllocateQueueID(ref int docid, ref string strerrmsg)
         {
             docid = QueuedIds().DefaultIfEmpty(0).Max() + 1;
@@ -490,7 +519,17 @@ namespace DbCaptureCom
             qe.DepositType = dbtype;
             qe.DateScanned = qe.DateModified = DateTime.Now;
             Directory.CreateDirectory(Path.GetDirectoryName(EntryFile(docid)));
-            return qe.Write(EntryFile(docid), ref strerrmsg);
+            // The document data holds the profile's fields, valued from the "name:value" lines of tags.
+            Profile profile = ReadProfile(dbcprofile, ref strerrmsg);
+            if (profile == null) return false;
+            Document doc = DataMaint.NewDocument(profile);
+            foreach (string line in (tags ?? "").Split('\n'))
+            {
+                int colon = line.IndexOf(':');
+                DbCaptureLib.Tag tag = colon > 0 ? doc.FindTag(line.Substring(0, colon)) : null;
+                if (tag != null) tag.Value = line.Substring(colon + 1);
+            }
+            return doc.Write(DatFile(docid), ref strerrmsg) && qe.Write(EntryFile(docid), ref strerrmsg);
         }
 
         public bool dbcsAddQueueEntry(ref int docid, ref string scannerprofile, ref string dbcprofile, ref int pagecount, ref string tags, ref string strerrmsg)
@@ -510,6 +549,7 @@ namespace DbCaptureCom
             nstatus = 0;
             strstatus = "";
             dbcstate = 3;
+            lockedoutdata = NotLocked;
             return Change(docid, Accept, ref strerrmsg);
         }
 
@@ -543,6 +583,7 @@ namespace DbCaptureCom
             nstatus = 0;
             strstatus = "";
             dbcstate = -1;
+            lockedoutdata = NotLocked;
             return Change(docid, qe => qe.DBCState = -1, ref strerrmsg);
         }
 

@@ -93,7 +93,7 @@ public class EngineTests : IDisposable
         Assert.Equal("no order number", msg);
         Assert.True(session.GetQueue(ref queue, ref documents, ref profiles, ref err), err);
         Assert.Equal(new[] { "101", "0\nno order number", "INV" },
-            new[] { queue.GetValue(0), documents.GetValue(0), profiles.GetValue(0) });
+            new[] { ((string)queue.GetValue(0)).Split('\n')[0], documents.GetValue(0), profiles.GetValue(0) });
 
         Assert.True(session.ReinstateDocument(101, 0, "", ref err), err);
         Assert.False(Entry().Reject);

@@ -245,8 +245,8 @@ namespace V1DocumentList
             return true;           
         }
         /// <summary>
-        /// Returns the part of the file name before the last backslash. No backslash, or one at
-        /// position 0, gives an empty string.
+        /// Returns the part of the file name before the last backslash (or the platform's separator).
+        /// No separator, or one at position 0, gives an empty string.
         /// </summary>
         private string GetFolder()
         {
@@ -257,7 +257,7 @@ namespace V1DocumentList
                 return "";
             }
 
-            int lastbackslashpos = m_filename.LastIndexOf("\\");
+            int lastbackslashpos = m_filename.LastIndexOfAny(new char[] { '\\', Path.DirectorySeparatorChar });
 
             if (lastbackslashpos <= 0)
             {

@@ -809,7 +809,7 @@ namespace DbCapUtil
                 string strcontentid = "";
                 Array lockedoutdocs = null;
 
-                rt = ClientIf.TryDeleteDocument(session, docid, message, ref lockedoutdocs, ref nvalidationwarning, ref strvalidationerrmsg, ref idocid, ref strerrmsg);
+                rt = ClientIf.TryDeleteDocument(session, docid, message, ref lockedoutdocs, ref nvalidationwarning, ref strvalidationerrmsg, ref idocid, ref strcontentid);
                 if (rt == false)
                 {
                     // exception trying to delete again locked-out docs
