@@ -423,6 +423,7 @@ namespace DbCapExport
             this.gridDocList.Text = "ultraGrid1";
             this.gridDocList.DoubleClickRow += new Infragistics.Win.UltraWinGrid.DoubleClickRowEventHandler(this.gridDocList_DoubleClickRow);
             this.gridDocList.ClickCell += new Infragistics.Win.UltraWinGrid.ClickCellEventHandler(this.gridDocList_ClickCell);
+            this.toolbarsManager.SetContextMenuUltra(this.gridDocList, "contextMenu");
             // 
             // documentExportBindingSource
             // 

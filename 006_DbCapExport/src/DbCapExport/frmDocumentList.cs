@@ -108,8 +108,8 @@ namespace DbCapExport
             string username = "";
             string password = "";
 
-            string servername = QuaneRo.RegEdit.GetSetting(@"HKEY_LOCAL_MACHINE\Software\ElviRa\DbLogin", "ServerName", "localhost");
-            string port = QuaneRo.RegEdit.GetSetting(@"HKEY_LOCAL_MACHINE\Software\ElviRa\DbLogin", "ServerPort", "32000");
+            string servername = QuaneRo.RegEdit.GetSetting(@"HKEY_LOCAL_MACHINE\Software\Version One\DbLogin", "ServerName", "localhost");
+            string port = QuaneRo.RegEdit.GetSetting(@"HKEY_LOCAL_MACHINE\Software\Version One\DbLogin", "ServerPort", "32000");
 
             this.UpdateStatus(String.Format(MessageFactory.GetString("MainStatus_DbLoginAuthenticateOn"), servername, port));
             this.WaitCursorEnabled(true);
@@ -195,8 +195,8 @@ namespace DbCapExport
             string errmsg = "";
             int vermismatch = 0;
 
-            string servername = QuaneRo.RegEdit.GetSetting(@"HKEY_LOCAL_MACHINE\Software\ElviRa\DbLogin", "ServerName", "localhost");
-            string port = QuaneRo.RegEdit.GetSetting(@"HKEY_LOCAL_MACHINE\Software\ElviRa\DbLogin", "ServerPort", "32000");
+            string servername = QuaneRo.RegEdit.GetSetting(@"HKEY_LOCAL_MACHINE\Software\Version One\DbLogin", "ServerName", "localhost");
+            string port = QuaneRo.RegEdit.GetSetting(@"HKEY_LOCAL_MACHINE\Software\Version One\DbLogin", "ServerPort", "32000");
             string sid = this.m_dblilogon.GetSID();
 
             this.WaitCursorEnabled(true);
@@ -994,7 +994,7 @@ namespace DbCapExport
                 {
                     // Creation failures are ignored. A missing export folder then shows up as no
                     // documents found, because LoadAvailableBatches swallows the exception.
-                    Directory.CreateDirectory(m_exportdir);
+                    Directory.CreateDirectory(m_exportdir.Replace('\\', Path.DirectorySeparatorChar));
                 }
                 catch
                 {
@@ -1007,7 +1007,7 @@ namespace DbCapExport
             {
                 try
                 {
-                    Directory.CreateDirectory(m_exporteddir);
+                    Directory.CreateDirectory(m_exporteddir.Replace('\\', Path.DirectorySeparatorChar));
                 }
                 catch
                 {
@@ -1045,7 +1045,7 @@ namespace DbCapExport
                 {
                     objbatch = new Batch();
                     // For example, "D:\Export\B001" gives Name "B001".
-                    i = subfolder.LastIndexOf(@"\");
+                    i = subfolder.LastIndexOf(Path.DirectorySeparatorChar);
                     if (i >= 0)
                     {
                         objbatch.Name = subfolder.Substring(i + 1);
@@ -1098,7 +1098,7 @@ namespace DbCapExport
                         Document objdoc;
                         docname = filename.Substring(0, i);
                         objdoc = new Document();
-                        i = docname.LastIndexOf(@"\");
+                        i = docname.LastIndexOf(Path.DirectorySeparatorChar);
                         if (i >= 0)
                         {
                             objdoc.Name = docname.Substring(i + 1);
@@ -1395,7 +1395,7 @@ namespace DbCapExport
             {
                 try
                 {
-                    Directory.CreateDirectory(exporteddir);
+                    Directory.CreateDirectory(exporteddir.Replace('\\', Path.DirectorySeparatorChar));
                 }
                 catch
                 {
@@ -1411,7 +1411,7 @@ namespace DbCapExport
                 string filename;
                 foreach (string pathname in strpathnames)
                 {
-                    ipos = pathname.LastIndexOf(@"\");
+                    ipos = pathname.LastIndexOf(Path.DirectorySeparatorChar);
                     filename = "";
                     if (ipos >= 0)
                     {
@@ -1472,7 +1472,7 @@ namespace DbCapExport
                 {
                     this.WriteSystemEvent("PurgeDocumentFile:About to create dir " + exporteddir, 14, (int)EventLogEntryType.Information);
                     // A failure here is only logged. The copies below then fail and return false.
-                    Directory.CreateDirectory(exporteddir);
+                    Directory.CreateDirectory(exporteddir.Replace('\\', Path.DirectorySeparatorChar));
                 }
                 catch (Exception ex)
                 {
@@ -1570,7 +1570,7 @@ namespace DbCapExport
             try
             {
                 this.WriteSystemEvent("CopyPageList: About to create dir " + folderto, 9, (int)EventLogEntryType.Information);
-                Directory.CreateDirectory(folderto);
+                Directory.CreateDirectory(folderto.Replace('\\', Path.DirectorySeparatorChar));
             }
             catch(Exception ex)
             {
@@ -2449,9 +2449,9 @@ namespace DbCapExport
 
             try
             {
-                string servername = QuaneRo.RegEdit.GetSetting(@"HKEY_LOCAL_MACHINE\Software\ElviRa\DbLogin",
+                string servername = QuaneRo.RegEdit.GetSetting(@"HKEY_LOCAL_MACHINE\Software\Version One\DbLogin",
                                 "ServerName", "localhost");
-                string port = QuaneRo.RegEdit.GetSetting(@"HKEY_LOCAL_MACHINE\Software\ElviRa\DbLogin",
+                string port = QuaneRo.RegEdit.GetSetting(@"HKEY_LOCAL_MACHINE\Software\Version One\DbLogin",
                                 "ServerPort", "32000");
 
                 this.UpdateStatus(String.Format(MessageFactory.GetString("MainStatus_DbLoginAuthenticateOn"), servername, port));

@@ -12,7 +12,6 @@ using System.Configuration;
 
 using System.Data;
 
-using DbRemoteLib;
 
 #endregion
 
@@ -219,15 +218,16 @@ namespace DbCapExport
                 // Set only after validation passes, so a true value means the properties hold
                 // checked data.
                 m_okclicked = true;
-                // Hiding keeps the instance alive so the caller can read the properties.
-                Hide();
+                // Ends the dialog and keeps the instance alive so the caller can read the properties
+                // (Mono's ShowDialog does not end on Hide).
+                DialogResult = DialogResult.OK;
             }
         }
 
         private void btnCancel_Click(object sender, EventArgs e)
         {
             // Edits in the boxes are not copied to the properties.
-            Hide();
+            DialogResult = DialogResult.Cancel;
         }
 
         private void btnBrowseExport_Click(object sender, EventArgs e)

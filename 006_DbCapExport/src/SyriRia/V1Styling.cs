@@ -34,7 +34,7 @@ namespace SyriRia
             // default skins directory is in the OS. It wont exist on old win31/32 stations, but
             // its the prefered cross platform directory now.
             //
-            regkey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\ElviRa\\Style");
+            regkey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Version One\\Style");
             // Machine-wide settings are read first and per-user settings after, so a user value
             // overrides the machine value, which overrides the built-in default.
             if (regkey != null)
@@ -47,7 +47,7 @@ namespace SyriRia
 
             // per-user directory overrides public one
             //
-            regkey = Registry.CurrentUser.OpenSubKey("SOFTWARE\\ElviRa\\Style");
+            regkey = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Version One\\Style");
 
             if (regkey != null)
             {
@@ -100,13 +100,20 @@ namespace SyriRia
 
                 // apply favicon
                 //
-                if (loadFavIcon)
+                // Mono's AppSettings is read-only and refuses these in-memory settings.
+                try
                 {
-                    // These settings are only changed in memory for this run, and the file paths
-                    // are set whether or not the icon or logo exists.
-                    ConfigurationManager.AppSettings.Set("ApplicationIcon", System.IO.Path.Combine(stylepath, "favicon.ico"));
+                    if (loadFavIcon)
+                    {
+                        // These settings are only changed in memory for this run, and the file paths
+                        // are set whether or not the icon or logo exists.
+                        ConfigurationManager.AppSettings.Set("ApplicationIcon", System.IO.Path.Combine(stylepath, "favicon.ico"));
+                    }
+                    ConfigurationManager.AppSettings.Set("BranchLogo", System.IO.Path.Combine(stylepath, "masterlogo.jpg"));
                 }
-                ConfigurationManager.AppSettings.Set("BranchLogo", System.IO.Path.Combine(stylepath, "masterlogo.jpg"));
+                catch (NotSupportedException)
+                {
+                }
             }
             // Always returns false, even when styling was applied.
             return false;
