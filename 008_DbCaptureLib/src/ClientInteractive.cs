@@ -8,10 +8,8 @@ using VBA;
 using QuaneRo;
 using System.Reflection;
 using System.Diagnostics;
-using Interop.DbCaptureCom;
 using System.Runtime.InteropServices;
 using System.IO;
-using DbCaptureInstallServer;
 using V1DocumentList;
 using DbCapCommon;
 
@@ -3772,7 +3770,7 @@ namespace DbCaptureLib
             if (this.m_comengine != null)
             {
                 EngineIf.dbcsCloseSession(m_comengine);
-                Marshal.FinalReleaseComObject(m_comengine);
+                if (Marshal.IsComObject(m_comengine)) Marshal.FinalReleaseComObject(m_comengine);
                 this.m_comengine = null;
                 System.GC.Collect();
             }
