@@ -1507,7 +1507,8 @@ namespace DbCapExport
                         }
                     }
                     filenameto = exporteddir + @"\" + objdoc.Name + @".pl";
-                    if (!File.Exists(filenameto))
+                    // The .pl and .tag files are optional (LoadDocument), so only those present are archived.
+                    if (!File.Exists(filenameto) && File.Exists(objdoc.Folder + @"\" + objdoc.Name + @".pl"))
                         File.Copy(objdoc.Folder + @"\" + objdoc.Name + @".pl", filenameto);
 
                     filenameto = exporteddir + @"\" + objdoc.Name + @".sl";
@@ -1515,7 +1516,7 @@ namespace DbCapExport
                         File.Copy(objdoc.Folder + @"\" + objdoc.Name + @".sl", filenameto);
 
                     filenameto = exporteddir + @"\" + objdoc.Name + @".tag";
-                    if (!File.Exists(filenameto))
+                    if (!File.Exists(filenameto) && File.Exists(objdoc.Folder + @"\" + objdoc.Name + @".tag"))
                         File.Copy(objdoc.Folder + @"\" + objdoc.Name + @".tag", filenameto);
                 }
                 catch (Exception ex)
