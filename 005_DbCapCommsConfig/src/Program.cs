@@ -81,13 +81,20 @@ namespace DbCapCommsConfig
 					}
 				}
 
-				if (loadFavIcon)
+				// Mono's AppSettings is read-only and refuses these in-memory settings.
+				try
 				{
-					// These settings change only the in-memory configuration, not the config file,
-					// and are set even when the files do not exist.
-					ConfigurationManager.AppSettings.Set("ApplicationIcon", Path.Combine(stylePath, "favicon.ico"));
+					if (loadFavIcon)
+					{
+						// These settings change only the in-memory configuration, not the config file,
+						// and are set even when the files do not exist.
+						ConfigurationManager.AppSettings.Set("ApplicationIcon", Path.Combine(stylePath, "favicon.ico"));
+					}
+					ConfigurationManager.AppSettings.Set("BranchLogo", Path.Combine(stylePath, "masterlogo.jpg"));
 				}
-				ConfigurationManager.AppSettings.Set("BranchLogo", Path.Combine(stylePath, "masterlogo.jpg"));
+				catch (NotSupportedException)
+				{
+				}
 			}
 
 			// The result is always false, whether or not a style was applied.

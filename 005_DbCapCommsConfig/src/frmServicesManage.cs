@@ -1262,7 +1262,7 @@ namespace DbCapCommsConfig
                 QuaneRo.RegEdit.SaveSetting(@"HKEY_CURRENT_USER\Software\ElviRa\DbCapComms\MainForm", "Width", this.Width);
                 QuaneRo.RegEdit.SaveSetting(@"HKEY_CURRENT_USER\Software\ElviRa\DbCapComms\MainForm", "Height", this.Height);
             }
-            QuaneRo.RegEdit.SaveSetting(@"HKEY_CURRENT_USER\Software\ElviRa\DbCapComms\MainForm", "State", (object)WindowState);
+            QuaneRo.RegEdit.SaveSetting(@"HKEY_CURRENT_USER\Software\ElviRa\DbCapComms\MainForm", "State", (int)WindowState);
         }
         /// <summary>
         /// Runs from the constructor before the form is shown. The stored state is read back as an

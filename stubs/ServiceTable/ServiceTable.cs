@@ -11,7 +11,7 @@ using System.Text.RegularExpressions;
 
 namespace System.Management
 {
-    public class ManagementObject
+    public partial class ManagementObject
     {
         readonly Dictionary<string, object> properties;
 
@@ -47,7 +47,7 @@ namespace System.Management
     }
 
     /// <summary>Runs "SELECT … FROM Win32_Service [WHERE Property = value]".</summary>
-    public class ManagementObjectSearcher : IDisposable
+    public partial class ManagementObjectSearcher : IDisposable
     {
         static readonly Regex Wql = new Regex(@"^\s*select\s+.+?\s+from\s+(\w+)(?:\s+where\s+(\w+)\s*=\s*('(?:[^'\\]|\\.)*'|\S+))?\s*$",
             RegexOptions.IgnoreCase | RegexOptions.Singleline);
@@ -91,7 +91,7 @@ namespace System.Management
     /// mono-service process hosting its binary (mono-service's -m:&lt;name&gt; picks one of several
     /// services sharing a binary); such a service is Running, the others keep their recorded state.
     /// </summary>
-    static class ServiceTable
+    static partial class ServiceTable
     {
         static readonly string[] States = { "Unknown", "Stopped", "Start Pending", "Stop Pending", "Running", "Continue Pending", "Pause Pending", "Paused" };
         static readonly string[] StartModes = { "Boot", "System", "Auto", "Manual", "Disabled" };
@@ -126,7 +126,7 @@ namespace System.Management
                 services.Add(new Dictionary<string, object> {
                     { "Name", f[0] }, { "DisplayName", f[1] }, { "PathName", f[2] },
                     { "StartMode", start >= 0 && start < StartModes.Length ? StartModes[start] : "Unknown" },
-                    { "StartName", f[4] }, { "Description", f[5] },
+                    { "StartName", f[4] }, { "Description", Description(f[0], f[5]) },
                     { "State", pid != 0 ? "Running" : States[state >= 0 && state < States.Length ? state : 0] },
                     { "ProcessId", pid } });
             }
