@@ -255,6 +255,10 @@ int GetModuleFileNameA(void *module, char *buffer, unsigned size)
         program = arg;
         break;
     }
+    /* A program path joined with '\' (loaded through MONO_IOMAP, e.g. 005's services folder) is a '/' path. */
+    for (arg = program; arg && *arg; arg++)
+        if (*arg == '\\')
+            *arg = '/';
     if (!program || size == 0 || !realpath(program, full))
         return errno = ERROR_INVALID_HANDLE, 0;
     snprintf(buffer, size, "%s", full);
