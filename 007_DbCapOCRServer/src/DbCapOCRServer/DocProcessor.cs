@@ -420,6 +420,7 @@ namespace DbCapOCRServer
                                     // of posting the counts.
                                     var request = (HttpWebRequest)WebRequest.Create(url);
                                     var response = (HttpWebResponse)request.GetResponse();
+                                    response.Close();
                                     nisCall(baseUrl + "ocrLicenseVerification/" + clientID);
                                 }
                             }
@@ -730,19 +731,19 @@ namespace DbCapOCRServer
                 }
                 switch (objtemplate.AbbyyCRMOverride)
                 {
-                    case Template.AbbyyCRMMode.eAuto:
+                    case Template.AbbyyCRMMode.CRM_Auto:
                         Globals.LogMessage("Setting ContentReuseMode to Auto");
                         ocrproperties.m_crm_mode = SourceContentReuseModeEnum.SCRM_Auto;
                         change_ocr_server_settings_for_template_override = true;
                         break;
                                                 
-                    case Template.AbbyyCRMMode.eContentOnly:
+                    case Template.AbbyyCRMMode.CRM_ContentOnly:
                         Globals.LogMessage("Setting ContentReuseMode to ContentOnly");
                         ocrproperties.m_crm_mode = SourceContentReuseModeEnum.SCRM_StrictContentReuse;
                         change_ocr_server_settings_for_template_override = true;
                         break;
                                                 
-                    case Template.AbbyyCRMMode.eDoNotReuse:
+                    case Template.AbbyyCRMMode.CRM_DoNotReuse:
                         Globals.LogMessage("Setting ContentReuseMode to DoNotReuse");
                         ocrproperties.m_crm_mode = SourceContentReuseModeEnum.SCRM_DoNotReuse;
                         change_ocr_server_settings_for_template_override = true;
@@ -2006,6 +2007,7 @@ namespace DbCapOCRServer
                             string url = baseUrl + clientID;
                             var request = (HttpWebRequest)WebRequest.Create(url);
                             var response = (HttpWebResponse)request.GetResponse();
+                            response.Close();
                             nisCall(baseUrl + clientID);
                             //
                             // Droping Un-Packed document to OCR service at this point
@@ -2270,6 +2272,7 @@ namespace DbCapOCRServer
                             string url = baseUrl + clientID;
                             var request = (HttpWebRequest)WebRequest.Create(url);
                             var response = (HttpWebResponse)request.GetResponse();
+                            response.Close();
                             nisCall(baseUrl + clientID);
                             //
                             // Droping Un-Packed document to OCR service at this point
