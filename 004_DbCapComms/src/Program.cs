@@ -367,8 +367,8 @@ namespace DbCapComms
             int iport = 0;
             int rc;
             //is DbLogin installed
-            string strlicensehost = RegEdit.GetSetting(@"HKEY_LOCAL_MACHINE\SOFTWARE\ElviRa\DbLogin", "ServerName", "");  //LICENSE SERVICE NAME [MACHINE NAME]
-            string strlicenseport = RegEdit.GetSetting(@"HKEY_LOCAL_MACHINE\SOFTWARE\ElviRa\DbLogin", "ServerPort", "");  // LICENSE SERVICE PORT
+            string strlicensehost = RegEdit.GetSetting(@"HKEY_LOCAL_MACHINE\SOFTWARE\Version One\DbLogin", "ServerName", "");  //LICENSE SERVICE NAME [MACHINE NAME]
+            string strlicenseport = RegEdit.GetSetting(@"HKEY_LOCAL_MACHINE\SOFTWARE\Version One\DbLogin", "ServerPort", "");  // LICENSE SERVICE PORT
             string strLicenseH2O = ConfigurationManager.AppSettings["ServerTag"];
             string strLicenseEnv = ConfigurationManager.AppSettings["Environment"];
 
