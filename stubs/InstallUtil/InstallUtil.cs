@@ -9,6 +9,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Configuration.Install;
+using System.IO;
 using System.Reflection;
 
 static class InstallUtil
@@ -20,7 +21,7 @@ static class InstallUtil
         bool uninstall = false;
         foreach (string arg in args)
         {
-            if (!arg.StartsWith("/") && !arg.StartsWith("-"))
+            if (!arg.StartsWith("/") && !arg.StartsWith("-") || File.Exists(arg)) // an absolute path starts with '/' here
                 assemblies.Add(arg);
             else if (arg.Substring(1).ToLower() == "u" || arg.Substring(1).ToLower() == "uninstall")
                 uninstall = true;
@@ -41,6 +42,9 @@ static class InstallUtil
                     continue;
                 Installer installer = (Installer)Activator.CreateInstance(t);
                 installer.Context = new InstallContext(null, switches.ToArray());
+                foreach (string s in switches) // Mono's InstallContext lowercases the values too
+                    if (s.IndexOf('=') > 0)
+                        installer.Context.Parameters[s.Substring(0, s.IndexOf('='))] = s.Substring(s.IndexOf('=') + 1);
                 Hashtable state = new Hashtable();
                 Console.WriteLine("{0} {1}", uninstall ? "Uninstalling" : "Installing", t.FullName);
                 if (uninstall)

@@ -1,5 +1,3 @@
-using System.Collections;
-using System.Configuration.Install;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -24,24 +22,27 @@ public class TelvaNiaTests
     [Fact]
     public void InstallWritesRegistryAndRepairsStyleFolder()
     {
-        string root = TempDir(), target = Path.Combine(root, "styles", "Current");
-        MakeStyleDir(Path.Combine(root, "setup", "Styles"), 4);
+        // Run as the README runs it: the installutil stand-in with /Name=value switches typed with capitals.
+        string root = TempDir(), setup = Path.Combine(root, "Setup"), target = Path.Combine(root, "Styles", "Current");
+        MakeStyleDir(Path.Combine(setup, "Styles"), 4);
+        File.WriteAllText(Path.Combine(setup, "dbloginserver.params"), "OldHost\r\n31000\r\n");
         Directory.CreateDirectory(target);
         File.WriteAllText(Path.Combine(target, "Controls.isl"), "old");
         const string styleKey = @"HKEY_CURRENT_USER\Software\Version One\Style";
         object oldPath = Registry.GetValue(styleKey, "StylePath", ""), oldStyle = Registry.GetValue(styleKey, "Style", "");
-        Registry.SetValue(styleKey, "StylePath", Path.Combine(root, "styles"));
+        Registry.SetValue(styleKey, "StylePath", Path.Combine(root, "Styles"));
         Registry.SetValue(styleKey, "Style", "Current");
         try
         {
-            TelvaNiaInstaller installer = new TelvaNiaInstaller();
-            installer.Context = new InstallContext(null, new[] { "LoginServerName=loginhost",
-                "LoginServerPort=32123", "SourceDir=" + Path.Combine(root, "setup"), "UILevel=3" });
-            installer.Install(new Hashtable());
+            MethodInfo main = Assembly.Load("InstallUtil").GetType("InstallUtil").GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
+            Assert.Equal(0, main.Invoke(null, new object[] { new[] { "/LoginServerName=LoginHost.Example",
+                "/LoginServerPort=32123", "/SourceDir=" + setup, "/SaveSettings=1", "/UILevel=3",
+                typeof(TelvaNiaInstaller).Assembly.Location } }));
 
             const string loginKey = @"HKEY_LOCAL_MACHINE\Software\Version One\DbLogin";
-            Assert.Equal("loginhost", Registry.GetValue(loginKey, "ServerName", null));
+            Assert.Equal("LoginHost.Example", Registry.GetValue(loginKey, "ServerName", null));
             Assert.Equal("32123", Registry.GetValue(loginKey, "ServerPort", null));
+            Assert.Equal(new[] { "LoginHost.Example", "32123" }, File.ReadAllLines(Path.Combine(setup, "dbloginserver.params")));
             foreach (string f in StyleFiles)
                 Assert.Equal("new " + f, File.ReadAllText(Path.Combine(target, f)));
         }
