@@ -1,12 +1,16 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Resources;
 using System.ServiceModel;
+using System.Threading;
+using System.Windows.Forms;
 using DbCapCommon;
 using DbCapExport;
+using Infragistics.Win.UltraWinGrid;
 using Microsoft.Win32;
 using Xunit;
 
@@ -50,6 +54,12 @@ public class DbCapExportTests
             File.WriteAllText(path, nameAndText[i + 1]);
         }
         return root;
+    }
+
+    private static string CommandLine(Process process)
+    {
+        try { return File.ReadAllText("/proc/" + process.Id + "/cmdline"); }
+        catch (IOException) { return ""; } // the process has ended since it was listed
     }
 
     private static string NewDir()
@@ -165,6 +175,39 @@ public class DbCapExportTests
                 host.Close();
             }
         }
+        Directory.Delete(root, true);
+    }
+
+    [Fact]
+    public void DoubleClickOnAFailedRowOpensItsLogInTheNotepadStandIn()
+    {
+        string root = Files(NewDir(), "b1/doc1.dl", PageList, "b1/doc1.sl", "127.0.0.1\n31450\n", "b1/doc1.LOG", "Cannot connect");
+        string path = Environment.GetEnvironmentVariable("PATH"), notepad = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "notepad"));
+        int[] before = Process.GetProcesses().Select(p => p.Id).ToArray();
+        using (frmDocumentList form = new frmDocumentList(new string[0]))
+        {
+            try
+            {
+                Environment.SetEnvironmentVariable("PATH", notepad + Path.PathSeparator + path);
+                Field(form, "m_exportdir", root + @"\");
+                Call(form, "LoadAvailableBatches");
+                ((List<Batch>)Field(form, "m_batches")).Single().Documents.Single().DbcDepositAttempted = true; // failed: "No server connection"
+                UltraGrid grid = (UltraGrid)Field(form, "gridDocList");
+                grid.BindingContext = new BindingContext();
+                Call(form, "UpdateDocuments");
+                Call(form, "gridDocList_DoubleClickRow", grid, new DoubleClickRowEventArgs(grid.Rows.Single()));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+            }
+        }
+        // The process started runs the stand-in's window on the row's log.
+        Process started = null;
+        for (int tries = 0; started == null && tries < 50; tries++, Thread.Sleep(100))
+            started = Process.GetProcesses().FirstOrDefault(p => !before.Contains(p.Id) && CommandLine(p).Contains("NotepadWindow.exe"));
+        Assert.Contains(Path.Combine(root, "b1", "doc1.LOG"), CommandLine(started).Split('\0'));
+        started.Kill();
         Directory.Delete(root, true);
     }
 }
