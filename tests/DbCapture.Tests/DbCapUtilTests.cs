@@ -216,10 +216,13 @@ namespace DbCapture.Tests
             string err;
             int docid = Deposit(link, "TIF", "p1.tif", null, out err);
             Assert.True(Job("ReprocessDocument", out err, link[0], docid), err);
-            m_connection.Close();
 
+            // The first session is closed once the second is open: Mono's net.tcp can hang opening a
+            // session on a host right after another one closed.
+            wcfClientService first = m_connection;
             Registry.SetValue(Fields, "AccessLevel", "Level3");
             link = Behind("REPROCESS", "-d", "1");
+            first.Close();
             Assert.False(Job("ReprocessDocument", out err, link[0], docid));
             Assert.Equal("You do not have the required permissions.", err);
         }

@@ -7,7 +7,10 @@ using Xunit;
 /// <summary>
 /// The ZALBEREN libraries (001, 002) as DbCapExport joins them, run in tests/ZalberenHost: MessageFactory
 /// looks for the language assembly under the exe's folder, and the exe's App.config holds the settings.
+/// In the "Registry" collection: it starts processes, which must not overlap the tests there that set
+/// environment variables (setenv beside a reading thread can lose DISPLAY).
 /// </summary>
+[Collection("Registry")]
 public class ZalberenTests
 {
     private static readonly string HostDir = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "ZalberenHost"));
