@@ -4,6 +4,7 @@ using Microsoft.Practices.ObjectBuilder;
 using Microsoft.Practices.EnterpriseLibrary.Common.Configuration;
 using Microsoft.Practices.EnterpriseLibrary.Common.Configuration.ObjectBuilder;
 using System.Threading;
+using System.IO;
 
 namespace ZALBEREN.Infrastructure.Common.Logging
 {
@@ -26,7 +27,8 @@ namespace ZALBEREN.Infrastructure.Common.Logging
             string fileName = configuration.FileName;
             if (identity != null)
             {
-                fileName = string.Format("{0}_{1}", identity.Name, configuration.FileName);
+                fileName = Path.Combine(Path.GetDirectoryName(configuration.FileName) ?? string.Empty,
+                    string.Format("{0}_{1}", identity.Name, Path.GetFileName(configuration.FileName)));
             }
 
             TraceListener traceListener =
