@@ -48,6 +48,10 @@ namespace DbCapture.Tests
         {
             string root = MakeProfile();
             string inv = Path.Combine(root, "tpl/INV");
+            Write(root, "profiles/Orders.dbcp", "TEMPLATEDIR:" + Path.Combine(root, "tpl/ORD") + "\nFIELDS\n");
+            Write(root, "tpl/ORD/TemplateIDS.lst", "ver2.100\n\"A\",\"256\",\"999\"\n");
+            Write(root, "tpl/ORD/100/300/300.000", "ver0.946\n300\n");
+            Write(root, "tpl/ORD/100/999/999.000", "ver0.946\n999\n");
 
             string output = Run(root);
 
@@ -58,6 +62,9 @@ namespace DbCapture.Tests
             Assert.Equal("ver0.946\n4096\n", File.ReadAllText(Path.Combine(inv, "100/4096/4096.000")));
             Assert.False(Directory.Exists(Path.Combine(inv, "100/999")));
             Assert.True(File.Exists(Path.Combine(inv, "_100/999/999.000")));
+            // Each profile keeps only the templates of its own list.
+            Assert.True(File.Exists(Path.Combine(root, "tpl/ORD/100/999/999.000")));
+            Assert.False(Directory.Exists(Path.Combine(root, "tpl/ORD/100/300")));
         }
 
         [Fact]

@@ -81,8 +81,8 @@ namespace CompressTemplates
             // Profiles that share a template folder are processed only once, because the first
             // pass moves the folder aside.
             List<TemplateRef> objtplprfsdone=new List<TemplateRef>();
-            // This id list is shared across profiles and never cleared, so later profiles also get
-            // the ids read for earlier ones.
+            // This id list is reused across profiles and cleared before each profile's ids are
+            // read.
             List <string> strtplids=new List<string>();
             foreach(TemplateRef objtplref in objtplrefs)
             {
@@ -92,6 +92,7 @@ namespace CompressTemplates
                     if (File.Exists(strfile))
                     {
                         Console.WriteLine("Processing profile " + objtplref.ProfileName);
+                        strtplids.Clear();
                         ReadTemplateIdentifiers(strfile, strtplids);
                         ConvertFloatingTemplateArea(strtplids, objtplref.Path);
                         // A profile is marked done only after its list file was found, so a later
