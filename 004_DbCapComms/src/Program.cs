@@ -30,7 +30,7 @@ namespace DbCapComms
             {
                 ServiceGlobals.DisplayName = "DbCapture Communications Server";
                 string s = NextArg(args);
-                if (s != null)
+                if (!string.IsNullOrEmpty(s))
                 {
                     ServiceGlobals.DisplayName = s;
                 }

@@ -154,7 +154,10 @@ public class DbCapCommsTests : IDisposable
         Assert.True(listed());
 
         // The name is taken: the service manager's error is reported and nothing is added.
-        Assert.Contains("Failed to create service. 1073", Run("-name" + name + " -install"));
+        // With no display name given, the default one is used.
+        string output = Run("-name" + name + " -install");
+        Assert.Contains("Failed to create service. 1073", output);
+        Assert.Contains("Display name will be 'DbCapture Communications Server'", output);
         Assert.Single(File.ReadAllLines(table));
 
         Assert.Contains("successfully removed", Run("-name" + name + " -remove"));
