@@ -123,7 +123,7 @@ namespace DbCapCommsConfig
         /// <summary>
         /// Builds the command line for the service executable. Switch values follow their switch
         /// with no space, so name "Cap1" gives "-nameCap1". A full example is " -nameCap1
-        /// -userDOM\bob -passxyz "-desc Text" -install "Cap 1" 31450".
+        /// "-userDOM\bob" "-passxyz" "-desc Text" -install "Cap 1" 31450".
         /// </summary>
         public static bool InstallServiceExe(string name, String displayname, string port, string servicestartname, string password, String filename, string description, ref string strerrmsg)
         {
@@ -133,11 +133,11 @@ namespace DbCapCommsConfig
             sprocarg = sprocarg + " -name" + name;
             if (!String.IsNullOrEmpty(servicestartname))
             {
-                sprocarg = sprocarg + " " + "-user" + servicestartname;
+                sprocarg = sprocarg + " " + "\"-user" + servicestartname + "\"";
                 // A password is passed only together with a user name.
                 if (!String.IsNullOrEmpty(password))
                 {
-                    sprocarg = sprocarg + " " + "-pass" + password;
+                    sprocarg = sprocarg + " " + "\"-pass" + password + "\"";
                 }
             }
             if (!String.IsNullOrEmpty(description))
@@ -203,7 +203,7 @@ namespace DbCapCommsConfig
             ManagementBaseObject inParams = managementClass.GetMethodParameters("create");
             inParams["Name"] = servicename;
             inParams["DisplayName"] = displayname;
-            inParams["PathName"] = filename;
+            inParams["PathName"] = "\"" + filename + "\"";
             inParams["StartMode"] = StartMode.Automatic.ToString();
             // These enum values match the numeric service type codes that Create expects.
             inParams["ServiceType"] = ServiceType.OwnProcess;

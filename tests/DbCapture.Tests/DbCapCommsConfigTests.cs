@@ -57,6 +57,11 @@ public class DbCapCommsConfigTests
             Assert.True(ServiceManager.RemoveService(name, s.ExecutablePath, 2000, ref err), err);
             Assert.Null(Listed(name));
             Assert.Null(Registry.LocalMachine.OpenSubKey(Manifest + "\\" + name));
+
+            // An account name with a space reaches the service executable whole.
+            Assert.True(ServiceManager.InstallService(name, "T13 display", "31997@any", @"NT AUTHORITY\NETWORK SERVICE", "pw", exe, "", ref err), err);
+            Assert.Equal(@"NT AUTHORITY\NETWORK SERVICE", Listed(name).LogOnAs);
+            Assert.True(ServiceManager.RemoveService(name, exe, 2000, ref err), err);
         }
         finally
         {
