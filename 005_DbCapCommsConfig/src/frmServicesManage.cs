@@ -509,14 +509,14 @@ namespace DbCapCommsConfig
                 MessageBox.Show("Missing DbCapComms configuration", "DbCapComms Services", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 return;
             }
-            if (!GetServicesxxx(m_assemblyname, ref m_services, ref strmsg))
+            if (!GetServicesxxx(m_assemblyname, ref services, ref strmsg))
             {
                 MessageBox.Show(strmsg, "DbCapComms Services", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 return;
             }
             // Example: with instances on 31450 and 31452, this gives port 31451, service name
             // DbCapComms31451 and port text "31451@any".
-            int port = NextPort(m_services);
+            int port = NextPort(services);
             name = m_assemblyname + port;
             executablename = m_assemblyname + port;
             // Setup defaults
