@@ -68,6 +68,22 @@ public class DbCapExportTests
     }
 
     [Fact]
+    public void PropertiesSwapTheDepositAndPostDepositFolders()
+    {
+        string deposit = NewDir(), postdeposit = NewDir();
+        using (var form = new frmProperties { ExportDir = deposit, ExportedDir = postdeposit })
+        {
+            typeof(frmProperties).GetMethod("frmProperties_Shown", Any).Invoke(form, new object[] { form, EventArgs.Empty });
+            ((Control)typeof(frmProperties).GetField("txtExport", Any).GetValue(form)).Text = postdeposit;
+            ((Control)typeof(frmProperties).GetField("txtExported", Any).GetValue(form)).Text = deposit;
+            typeof(frmProperties).GetMethod("btnOK_Click", Any).Invoke(form, new object[] { form, EventArgs.Empty });
+            Assert.Equal(new[] { postdeposit, deposit }, new[] { form.ExportDir, form.ExportedDir });
+        }
+        Directory.Delete(deposit);
+        Directory.Delete(postdeposit);
+    }
+
+    [Fact]
     public void BatchesListTheDocumentsWithAReadableServerFile()
     {
         string root = Files(NewDir(),

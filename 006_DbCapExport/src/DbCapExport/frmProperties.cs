@@ -129,7 +129,7 @@ namespace DbCapExport
                 m_exportdir = txtExport.Text;
             }
 
-            if ( m_exportdir.ToUpper() != m_exporteddir.ToUpper() )
+            if ( m_exportdir.ToUpper() != txtExported.Text.ToUpper() )
             {
                 m_exporteddir = txtExported.Text;
             }
