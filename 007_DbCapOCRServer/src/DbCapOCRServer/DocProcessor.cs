@@ -31,7 +31,7 @@ namespace DbCapOCRServer
         private string VersionFileStamp = "ver0.946";
         private Thread m_thdprocessor;
         private int m_maxdocsinbatchcapture;
-        private int m_idletime = 10 * 1000; // In seconds
+        private int m_idletime = 10; // In seconds
         private string m_loglevel = "";
 
         private HandlePassword _handlePassword = new HandlePassword();
@@ -381,7 +381,14 @@ namespace DbCapOCRServer
                         for (int i = 0; i < docids.Count; i++)
                         {
                             docid = docids[i];
-                            ProcessDocument(engine, docid);
+                            try
+                            {
+                                ProcessDocument(engine, docid);
+                            }
+                            catch (Exception ex)
+                            {
+                                ApplyErrorStateAndUnlock(docid, "OCR process failed", ex.ToString());
+                            }
                             // m_restartEngine is set by any OutOfMemoryException inside unpack or
                             // OCR. The flag is checked after each document, so the rest of the
                             // batch uses a fresh engine.

@@ -21,7 +21,7 @@ namespace DbCapOCRServer
     internal class Program
     {
         private static bool m_profileshare = true;
-        private static int m_idletime = 10000;
+        private static int m_idletime = 10;
         private static string m_databaseconnection = "";
         private static string m_queuedir = "";
         private static string m_profiledir = "";
