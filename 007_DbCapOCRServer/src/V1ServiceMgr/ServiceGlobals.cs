@@ -167,7 +167,7 @@ public static class ServiceGlobals
 				FileName, null, null, Dependancies, null, null);
 		}
 
-		int createError = serviceHandle.ToInt32();
+		long createError = serviceHandle.ToInt64();
 		if (createError == 0)
 		{
 			int err = Win32if.GetLastError();
