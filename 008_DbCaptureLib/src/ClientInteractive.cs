@@ -230,6 +230,7 @@ namespace DbCaptureLib
                 nSID = DbLoginInterface.DbLoginIf.DbCSSIDStrLogon(sid);
                 if (nSID != 0)
                 {
+                    DbLoginInterface.DbLoginIf.DisconnectFromDbLoginServer();
                     strerrmsg = "DbLogin error accessing SID, error code " + nSID;
                     return false;
                 }
@@ -244,6 +245,8 @@ namespace DbCaptureLib
                 name = DbLoginInterface.DbLoginFcnWrap.GetUserName();
                 if (name == "")
                 {
+                    DbLoginInterface.DbLoginIf.DbCSLogoff();
+                    DbLoginInterface.DbLoginIf.DisconnectFromDbLoginServer();
                     strerrmsg = "Error occurred in DbLogin system in attempting to access session user name";
                     return false;
                 }
@@ -252,6 +255,8 @@ namespace DbCaptureLib
                 this.m_string_profiles = this.GetUserDataField("ProfilesAllowed", 4000);
                 if (this.m_string_profiles == "")
                 {
+                    DbLoginInterface.DbLoginIf.DbCSLogoff();
+                    DbLoginInterface.DbLoginIf.DisconnectFromDbLoginServer();
                     strerrmsg = "Profiles list has not been configured in DbLogin.";
                     return false;
                 }
@@ -260,6 +265,8 @@ namespace DbCaptureLib
                 p_permissions = this.GetUserDataField("AccessLevel", 64);
                 if (p_permissions == "")
                 {
+                    DbLoginInterface.DbLoginIf.DbCSLogoff();
+                    DbLoginInterface.DbLoginIf.DisconnectFromDbLoginServer();
                     strerrmsg = "Access level has not been configured in DbLogin.";
                     return false;
                 }
@@ -292,6 +299,8 @@ namespace DbCaptureLib
 
                 if (!DbLIGetProfiles(ref strerrmsg))
                 {
+                    DbLoginInterface.DbLoginIf.DbCSLogoff();
+                    DbLoginInterface.DbLoginIf.DisconnectFromDbLoginServer();
                     return false;
                 }
 
@@ -331,6 +340,7 @@ namespace DbCaptureLib
                 nSID = DbLoginInterface.DbLoginIf.DbCSSIDStrLogon(sid);
                 if (nSID != 0)
                 {
+                    DbLoginInterface.DbLoginIf.DisconnectFromDbLoginServer();
                     strerrmsg = "DbLogin error accessing SID, error code " + nSID;
                     return false;
                 }
@@ -394,6 +404,7 @@ namespace DbCaptureLib
 
                 if (nSID != 0)
                 {
+                    DbLoginInterface.DbLoginIf.DisconnectFromDbLoginServer();
                     strerrmsg = "DbLogin error accessing SID, error code " + nSID;
                     Globals.LogServerEvent(this.m_remoteaddress, m_sidstring, "", strerrmsg, true, 1);
                     return false;
@@ -3584,6 +3595,7 @@ namespace DbCaptureLib
                     int ndocid = 0;
                     int nslot = 0;
                     int ndbcstate = 0;
+                    int nstate = 0;   // 0 for export-delete processing
                     if (!ExtractQueueId(qeo, ref ndocid, ref nslot))
                     {
                         strerrconcat = ErrorConcatenate(ndocid.ToString(), nerrorcount, "Invalid data passed", strerrconcat);
@@ -3591,7 +3603,7 @@ namespace DbCaptureLib
                     }
                     else
                     {
-                        if (!EngineIf.dbcsDeleteDocumentProcess(m_comengine, ref ndocid, ref nslot, ref delmsg, ref lockedoutdata, ref strerrmsg,
+                        if (!EngineIf.dbcsDeleteDocumentProcess(m_comengine, ref ndocid, ref nstate, ref delmsg, ref lockedoutdata, ref strerrmsg,
                                                          ref ndbcstate, ref nstatus, ref strstatus))
                         {
                             strerrconcat = ErrorConcatenate(ndocid.ToString(), nerrorcount, strerrmsg, strerrconcat);
@@ -4273,6 +4285,7 @@ namespace DbCaptureLib
 
             // update data model
             nret = DataMaint.UpdateDocumentToNewTagsTable(objprofile, strdocname, ref strerrmsg);
+            int nupdateret = nret;
             if (nret > 0)
             {
                 Globals.LogServerEvent(this.m_remoteaddress, m_sidstring, m_username, "ClientDef.UpdateDocumentAddTableTags sucessfully completed", true, 1);
@@ -4295,6 +4308,11 @@ namespace DbCaptureLib
             {
                 Globals.LogServerEvent(this.m_remoteaddress, m_sidstring, m_username, "Unable to unlock document " + strdocname, true, 1);
                 return nret;
+            }
+
+            if (nupdateret <= 0)
+            {
+                return nupdateret;
             }
 
             return nret;
