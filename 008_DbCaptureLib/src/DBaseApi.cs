@@ -454,7 +454,7 @@ namespace DbCaptureLib
         dbcon.Open();
 
         // execute the command
-        sqlcommand.ExecuteReader();
+        sqlcommand.ExecuteNonQuery();
 
         // read the result
         return (int)Param.Value;
@@ -821,6 +821,7 @@ namespace DbCaptureLib
         SqlConnection dbcon = null;
         SqlCommand sqlcommand = null;
         SqlCommand sqlcommand2 = null;
+        SqlTransaction transaction = null;
 
         // Check the input strings
         if ((string.IsNullOrEmpty(docid) == true) ||
@@ -900,6 +901,9 @@ namespace DbCaptureLib
             sqlcommand2.Connection = dbcon;
             dbcon.Open();
             fConnectionOpen = true;
+            transaction = dbcon.BeginTransaction();
+            sqlcommand.Transaction = transaction;
+            sqlcommand2.Transaction = transaction;
 
             // Add the common parameters
             sqlcommand.Parameters.AddWithValue("@doc_id", docid);
@@ -950,14 +954,19 @@ namespace DbCaptureLib
 
 
 
-            // Nothing wraps the two batches together, so if the queue insert fails the tag row
-            // stays in place.
+            // Both batches run in one transaction, so if the queue insert fails the tag row
+            // is rolled back.
+            transaction.Commit();
             return iretval;
         }
         catch (Exception e)
         {
             // save the exception error message
             strerrmsg = e.ToString();
+            if (transaction != null)
+            {
+                try { transaction.Rollback(); } catch (Exception) { }
+            }
             return 0;
         }
         finally
