@@ -614,11 +614,14 @@ namespace DbCaptureLib
             }
             else //not header / footer
             {
-                // An exact side position counts as a conflict whenever the caller checks this
-                // side, whether or not an extract is present.
+                // An exact side position counts as a conflict only when the caller checks this
+                // side and an extract is present.
                 if (newdatalocation == pageidx)//exact page
                 {
-                    return true;
+                    if (objtableextract != null)
+                    {
+                        return true;
+                    }
                 }
                 if (newdatalocation == -6)//all pages front
                 {
