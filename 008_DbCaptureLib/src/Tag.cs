@@ -549,6 +549,7 @@ namespace DbCaptureLib
             // For any of the date types, clients below version 102 receive the value converted
             // from the formatted server form to the absolute form. Newer clients receive the
             // stored text unchanged.
+            string strsendvalue = m_value;
             if (m_datatype == (int)(DbCapCommon.DataEntryTypes.edtDefaultDate) ||
                 m_datatype == (int)(DbCapCommon.DataEntryTypes.edtUSADate1) ||
                 m_datatype == (int)(DbCapCommon.DataEntryTypes.edtUSADate2) ||
@@ -561,13 +562,12 @@ namespace DbCaptureLib
             {
                 if (m_clientversion < 102)
                 {
-                    string strsource = m_value;
-                    // The converted text is written back into m_value, so the stored value
-                    // afterwards holds the converted form.
-                    DbCapCommon.Globals.DateFormattedToAbsoluteServer(strsource, ref m_value);
+                    // The converted text goes only into the outgoing copy, so the stored value
+                    // keeps the formatted server form.
+                    DbCapCommon.Globals.DateFormattedToAbsoluteServer(m_value, ref strsendvalue);
                 }
             }
-            strData[counter++] = m_value;
+            strData[counter++] = strsendvalue;
             strData[counter++] = m_status.ToString();
             strData[counter++] = m_statusmessage;
             strData[counter++] = m_left.ToString();
@@ -641,7 +641,7 @@ namespace DbCaptureLib
             strData[counter++] = iextractioncatagory.ToString();
             strData[counter++] = FlagDescription();
             strData[counter++] = TypeDescription();
-            strData[counter++] = m_field.Hidden.ToString();
+            strData[counter++] = (m_field != null) ? m_field.Hidden.ToString() : bool.FalseString;
             
             // The option count comes before the pairs, so a client can read exactly 2 × count
             // strings after it.
@@ -1156,7 +1156,7 @@ namespace DbCaptureLib
                             // extraction and resolved to a concrete page. The symbolic first and
                             // last page values map to the document's first and last sheet, in
                             // either the non-archive or archive numbering.
-                            datalocation = objextract.DataLocation;
+                            datalocation = (objextract != null) ? objextract.DataLocation : objpseudo.DataLocation;
                             if (datalocation == (int)DbCapCommon.eDocumentDataLocation.dlFirstPage)
                             {
                                 datalocation = iceptfirstpagence;
@@ -1747,6 +1747,7 @@ namespace DbCaptureLib
             {
                 m_document.Template.Extractions[m_extractidx].Pattern = pattern;
             }
+            m_document.Template.Extractions[m_extractidx].PatternMode = patternmode;
             m_document.Template.UpdateToCOM_DLLMethod();
             m_document.SetTemplateIsDirty(true);
             return 1;
