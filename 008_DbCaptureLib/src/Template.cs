@@ -1366,8 +1366,8 @@ namespace DbCaptureLib
                     numtable = Common.ReadExpectedSingleNumber(sr);
                     for (int cnt = 0; cnt < numtable; cnt++)
                     {
-                        // Tables read from file are given their 0-based position as the index.
-                        TableExtract objtableextract = new TableExtract(this, cnt);
+                        // Tables read from file are given their 1-based position as the index.
+                        TableExtract objtableextract = new TableExtract(this, cnt + 1);
                         ReadTableExtraction(sr, objtableextract, vertest);
                         m_tableextractions.Add(objtableextract);
                     }

@@ -89,6 +89,7 @@ public class DbCaptureLibTests : IDisposable
         TableExtract rt = r.TableExtractions.Single();
         Assert.Equal(new object[] { 5, 800, -6, 1, 2, "Qty", -2 }, new object[] { rt.Left, rt.Height, rt.DataLocation, rt.PageExtract, rt.SheetNo, rt.TopAnchorRef.Name, rt.TopAnchorRef.YOffset });
         Assert.Null(rt.BottomAnchorRef);
+        Assert.Equal(1, rt.ComTableExtractIdx);   // the engine's slots count from 1
         Assert.Equal(50, rt.FindColumn("QTY").Width);
         Assert.Equal("Code", r.LineDataRules.Single().PropagateTo);
         Assert.Equal("NOT EMPTY", r.LineDataHdrConditions.Single().Operation);
