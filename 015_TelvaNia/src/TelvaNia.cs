@@ -362,7 +362,7 @@ namespace TelvaNia
 
                 // The dialog appears only at this UI level and only when the name or the port is
                 // still empty, so a complete configuration never prompts.
-                if (UILevel.Value.Equals("5")) // UI page
+                if ("5".Equals(UILevel.Value)) // UI page
                 {
                     // login server parameters
                     if (IsEmpty(LoginServerName.Value) || IsEmpty(LoginServerPort.Value))

@@ -45,6 +45,11 @@ public class TelvaNiaTests
             Assert.Equal(new[] { "LoginHost.Example", "32123" }, File.ReadAllLines(Path.Combine(setup, "dbloginserver.params")));
             foreach (string f in StyleFiles)
                 Assert.Equal("new " + f, File.ReadAllText(Path.Combine(target, f)));
+
+            // Without a UI level the settings are saved all the same.
+            Assert.Equal(0, main.Invoke(null, new object[] { new[] { "/LoginServerName=LoginHost.Example",
+                "/LoginServerPort=32124", "/SourceDir=" + setup, "/SaveSettings=1", typeof(TelvaNiaInstaller).Assembly.Location } }));
+            Assert.Equal("32124", Registry.GetValue(loginKey, "ServerPort", null));
         }
         finally
         {
