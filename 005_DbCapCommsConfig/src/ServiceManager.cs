@@ -88,7 +88,7 @@ namespace DbCapCommsConfig
                     info.LogOnAs = (string)o["StartName"];
                     info.State = (string)o["State"];
                     info.StartupType = (string)o["StartMode"];
-                    info.ExecutablePath = (string)o["PathName"];
+                    info.ExecutablePath = ((string)o["PathName"]).Trim('"');
                     info.Description = (string)o["Description"];
 
                     // The port lives under the service's own Settings subkey. "31450" is returned

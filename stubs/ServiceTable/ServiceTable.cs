@@ -118,7 +118,7 @@ namespace System.Management
                     continue;
                 uint pid = 0;
                 foreach (string[] p in programs)
-                    if (p[1] == f[2] && (p[2] == null || p[2].Equals(f[0], StringComparison.OrdinalIgnoreCase)) && pid == 0)
+                    if (p[1] == f[2].Trim('"') && (p[2] == null || p[2].Equals(f[0], StringComparison.OrdinalIgnoreCase)) && pid == 0)
                         pid = uint.Parse(p[0]);
                 int state, start;
                 int.TryParse(f[6], out state);

@@ -149,7 +149,7 @@ public class DbCapCommsTests : IDisposable
 
         Assert.Contains("Capture One installed", Run("-name" + name + " -install \"Capture One\" 31462@ANY"));
         string[] row = File.ReadAllLines(table).Single().Split('\t');
-        Assert.Equal(new[] { name, "Capture One", Exe }, row.Take(3));
+        Assert.Equal(new[] { name, "Capture One", "\"" + Exe + "\"" }, row.Take(3));
         Assert.Equal("31462@ANY", Registry.GetValue(@"HKEY_LOCAL_MACHINE\" + service + @"\Settings", "port", null));
         Assert.True(listed());
 

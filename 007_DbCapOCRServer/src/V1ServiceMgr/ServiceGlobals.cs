@@ -154,7 +154,7 @@ public static class ServiceGlobals
 					Win32if.SERVICE_WIN32_OWN_PROCESS,
 					Win32if.SERVICE_AUTO_START,
 					Win32if.SERVICE_ERROR_NORMAL,
-					FileName, null, null, Dependancies, UserName, Password);
+					"\"" + FileName + "\"", null, null, Dependancies, UserName, Password);
 		}
 		else
 		{
@@ -164,7 +164,7 @@ public static class ServiceGlobals
 				Win32if.SERVICE_WIN32_OWN_PROCESS,
 				Win32if.SERVICE_AUTO_START,
 				Win32if.SERVICE_ERROR_NORMAL,
-				FileName, null, null, Dependancies, null, null);
+				"\"" + FileName + "\"", null, null, Dependancies, null, null);
 		}
 
 		long createError = serviceHandle.ToInt64();
