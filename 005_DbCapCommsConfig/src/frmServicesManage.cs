@@ -207,7 +207,7 @@ namespace DbCapCommsConfig
             bool success = false;
             int sellineindex = -1;
             WaitCursorEnabled(true);
-            success = GetServicesxxx(m_assemblyname, ref m_services, ref strmsg);
+            success = GetManifestServices(m_assemblyname, ref m_services, ref strmsg);
             WaitCursorEnabled(false);
             if (!success)
             {
@@ -509,7 +509,7 @@ namespace DbCapCommsConfig
                 MessageBox.Show("Missing DbCapComms configuration", "DbCapComms Services", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 return;
             }
-            if (!GetServicesxxx(m_assemblyname, ref services, ref strmsg))
+            if (!GetManifestServices(m_assemblyname, ref services, ref strmsg))
             {
                 MessageBox.Show(strmsg, "DbCapComms Services", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 return;
@@ -575,10 +575,10 @@ namespace DbCapCommsConfig
             // FindServiceUsingName sets the index to the service's position in m_services, which
             // matches the list line after LoadServiceData. If the new service is not listed,
             // nothing is selected here.
-            int surpriseindex = 0;
-            if (FindServiceUsingName(propdlg.ServiceName, m_services, ref surpriseindex) != null)
+            int serviceindex = 0;
+            if (FindServiceUsingName(propdlg.ServiceName, m_services, ref serviceindex) != null)
             {
-                lvServices.Items[surpriseindex].Selected = true;
+                lvServices.Items[serviceindex].Selected = true;
             }
             return;
         }
@@ -619,7 +619,7 @@ namespace DbCapCommsConfig
         /// key yields an empty list and true. Names for which GetService returns null are left out.
         /// Any exception returns false with the full exception text, which callers show as is.
         /// </summary>
-        private bool GetServicesxxx(string appname, ref List<DbCapCommsService> services, ref string strerrmsg)
+        private bool GetManifestServices(string appname, ref List<DbCapCommsService> services, ref string strerrmsg)
         {
             // Cleared before reading, so on failure the list holds at most the entries found
             // before the exception.

@@ -25,7 +25,7 @@ public class DbCapCommsConfigTests
     {
         var services = new List<DbCapCommsService>();
         string err = "";
-        Assert.True((bool)Call("GetServicesxxx", "DbCapComms", services, err));
+        Assert.True((bool)Call("GetManifestServices", "DbCapComms", services, err));
         return services.Find(s => s.Name.Equals(name, StringComparison.OrdinalIgnoreCase));
     }
 
