@@ -428,7 +428,7 @@ namespace DbCaptureLib
     /// <summary>
     /// Reseeds the Queue identity to 100; the value is read from a ReturnValue parameter.
     /// </summary>
-    public static int xx(string strconnectionstring, string name, ref string strerrmsg)
+    public static int ReseedQueueIdentity(string strconnectionstring, string name, ref string strerrmsg)
     {
         SqlConnection dbcon = null;
 

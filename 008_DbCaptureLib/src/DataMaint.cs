@@ -131,7 +131,7 @@ namespace DbCaptureLib
                     {
                         return Failed(-5, strerrmsg);
                     }
-                    DBaseApi.xx(connectionstring, "Queue", ref strerrmsg);
+                    DBaseApi.ReseedQueueIdentity(connectionstring, "Queue", ref strerrmsg);
                 }
                 if (queueupdate)
                 {
