@@ -955,7 +955,7 @@ namespace DbCaptureLib
 
 
             // Both batches run in one transaction, so if the queue insert fails the tag row
-            // is rolled back.
+            // is rolled back: closing the connection below rolls back an uncommitted transaction.
             transaction.Commit();
             return iretval;
         }
@@ -963,10 +963,6 @@ namespace DbCaptureLib
         {
             // save the exception error message
             strerrmsg = e.ToString();
-            if (transaction != null)
-            {
-                try { transaction.Rollback(); } catch (Exception) { }
-            }
             return 0;
         }
         finally
