@@ -29,8 +29,8 @@ namespace SSLConfig
 
         // Specify the pattern we are looking for in a
         // certificate thumbprint/hash. Generally only
-        // alphanumeric characters, 0-9, a-f,are allowed.
-        string pattern = @"[0-9a-f]{40}";
+        // alphanumeric characters, 0-9, a-f or A-F, are allowed.
+        string pattern = @"[0-9a-fA-F]{40}";
 
         //Validating Port Pattern.
         string portPattern = @"^[0-9]+$";

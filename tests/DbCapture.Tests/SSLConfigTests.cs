@@ -40,6 +40,9 @@ public class SSLConfigTests
         o = Run("2\n127.0.0.1\n2\n8443\n8444\n", file);
         Assert.Empty(File.ReadAllLines(file));
         Assert.Contains("SSL Certificate successfully deleted", o);
+        // A thumbprint in capitals, as certificate viewers show it, is bound as typed.
+        Run("1\n127.0.0.1\n1\n8443\n" + Hash.ToUpper() + "\n", file);
+        Assert.Equal(new[] { "127.0.0.1:8443 " + Hash.ToUpper() + " {00000000-0000-0000-0000-000000000000}" }, File.ReadAllLines(file));
         File.Delete(file);
     }
 
