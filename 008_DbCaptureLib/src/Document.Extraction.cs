@@ -373,11 +373,11 @@ namespace DbCaptureLib
             }
 
             // Logic for setting the extraction type for the template
-            // dot matrix is template extraction type 0, image template extraction type 1
+            // image is template extraction type 0, dot matrix template extraction type 1
             if (value)
-                m_template.ExtractType = (int)EngineIf.ExtractTypes.Image;
-            else
                 m_template.ExtractType = (int)EngineIf.ExtractTypes.DotMatrix;
+            else
+                m_template.ExtractType = (int)EngineIf.ExtractTypes.Image;
 
             // Save the template and flush out all rules at once
 

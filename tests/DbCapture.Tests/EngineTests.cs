@@ -70,6 +70,9 @@ public class EngineTests : IDisposable
         Assert.Contains("0.00", doc.TagGetData(0));
         doc.TagSetValue(1, "A-17");
         Assert.Contains("A-17", doc.TagGetData(1));
+        // Dot matrix on: the template's extract type is the one DbCapOCRServer reads as dot matrix (above 0).
+        Assert.True(doc.SetDotMatrix(true, ref err), err);
+        Assert.Equal(1, doc.GetTemplateRemote().ExtractType);
         Assert.True(session.CloseDocument(ref err), err);
         Assert.Null(session.GetDocument());
 
