@@ -122,7 +122,8 @@ public class DbCapExportTests
     public void DocumentsAreExportedFromBehindTheLicenceCheckAndTheBatchArchived()
     {
         string root = NewDir(), err = "", queue = Path.Combine(root, "queue"), export = Path.Combine(root, "export"), exported = Path.Combine(root, "exported");
-        const string Server = @"HKEY_LOCAL_MACHINE\SOFTWARE\ElviRa\DbCapture Server\Default", Client = @"HKEY_LOCAL_MACHINE\SOFTWARE\ElviRa\DbCapture\Settings";
+        const string Server = @"HKEY_LOCAL_MACHINE\SOFTWARE\ElviRa\DbCapture Server\Default", Client = @"HKEY_LOCAL_MACHINE\SOFTWARE\ElviRa\DbCapture\Settings",
+            Settings = @"HKEY_CURRENT_USER\Software\ElviRa\DbCaptureExport\Settings";
         var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
         probe.Start();
         int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
@@ -178,6 +179,17 @@ public class DbCapExportTests
                 Assert.Equal("page1", File.ReadAllText(Path.Combine(queue, ids[0], "pg1.tif")));
                 Assert.Equal("page2", File.ReadAllText(Path.Combine(queue, ids[1], "pg2.tif")));
                 Assert.True(ids.All(i => File.Exists(Path.Combine(queue, i, i + ".dl")) && File.Exists(Path.Combine(queue, i, i + ".id"))));
+
+                // A change of environment closes the sessions and reloads the list (a new batch b2);
+                // its document connects anew and meets the licence check, not a closed session.
+                Files(export, "b2/doc3.dl", PageList, "b2/doc3.sl", sl);
+                Registry.SetValue(Settings, "exportdir", export);
+                Registry.SetValue(Settings, "exporteddir", exported);
+                Call(form, "ChangeEnvironment", "Test");
+                Document doc3 = ((List<Batch>)Field(form, "m_batches")).Single().Documents.Single();
+                Call(form, "ProcessDocument", doc3, "b2");
+                Assert.False(doc3.ConnectionOK);
+                Assert.Contains("LicenseValidation: Not licensed", File.ReadAllText(Path.Combine(export, "b2", "doc3.LOG")));
 
                 // The batch is archived to the exported folder with the documents' logs, as DoWork ends it.
                 Assert.True((bool)Call(form, "PurgeBatchFolder", exported + @"\b1", batch));

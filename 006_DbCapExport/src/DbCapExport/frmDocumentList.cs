@@ -848,9 +848,9 @@ namespace DbCapExport
         }
 
         /// <summary>
-        /// Connections are cached by server and port for the life of the form. A failed attempt is
-        /// cached too, with a null Session. Later documents for that server then only log the
-        /// message below instead of connecting again.
+        /// Connections are cached by server and port until the form closes or the environment
+        /// changes. A failed attempt is cached too, with a null Session. Later documents for that
+        /// server then only log the message below instead of connecting again.
         /// </summary>
         private Connection GetSession(string servername, int port)
         {
@@ -2433,10 +2433,11 @@ namespace DbCapExport
                     if (objconn.Session != null)
                     {
                         ClientIf.TryCloseSession(objconn.Session, ref errmsg);
-
-                        CloseWCFConnection(objconn.WCFConnection);
                     }
+                    CloseWCFConnection(objconn.WCFConnection);
                 }
+                // The closed sessions leave the cache, so the next documents connect anew.
+                this.m_connections.Clear();
                 OnFormShownNew();
                 ChangeLanguage(m_dblilogon.GetCurLanguage(m_runningEvn));
             }
