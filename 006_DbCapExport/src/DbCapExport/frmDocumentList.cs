@@ -52,7 +52,7 @@ namespace DbCapExport
         /// session's user name.
         /// </summary>
         private string m_username = "administrator";
-        private string m_password = "administrator";
+        private string m_password = System.Configuration.ConfigurationManager.AppSettings["FileLogonPassword"];
         private string m_runningLanguage;
         private string[] m_args;
         private List<Batch> m_batches = new List<Batch>();
