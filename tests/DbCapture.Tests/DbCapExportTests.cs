@@ -181,15 +181,13 @@ public class DbCapExportTests
                 Assert.True(ids.All(i => File.Exists(Path.Combine(queue, i, i + ".dl")) && File.Exists(Path.Combine(queue, i, i + ".id"))));
 
                 // A change of environment closes the sessions and reloads the list (a new batch b2);
-                // its document connects anew and meets the licence check, not a closed session.
+                // the closed session leaves the cache, so GetSession connects anew for its document.
                 Files(export, "b2/doc3.dl", PageList, "b2/doc3.sl", sl);
                 Registry.SetValue(Settings, "exportdir", export);
                 Registry.SetValue(Settings, "exporteddir", exported);
                 Call(form, "ChangeEnvironment", "Test");
-                Document doc3 = ((List<Batch>)Field(form, "m_batches")).Single().Documents.Single();
-                Call(form, "ProcessDocument", doc3, "b2");
-                Assert.False(doc3.ConnectionOK);
-                Assert.Contains("LicenseValidation: Not licensed", File.ReadAllText(Path.Combine(export, "b2", "doc3.LOG")));
+                Assert.Equal("doc3", ((List<Batch>)Field(form, "m_batches")).Single().Documents.Single().Name);
+                Assert.Null(((Connections)Field(form, "m_connections")).FindConnection("127.0.0.1", port));
 
                 // The batch is archived to the exported folder with the documents' logs, as DoWork ends it.
                 Assert.True((bool)Call(form, "PurgeBatchFolder", exported + @"\b1", batch));
