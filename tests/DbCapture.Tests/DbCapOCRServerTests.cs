@@ -189,9 +189,10 @@ public class DbCapOCRServerTests
         NISLicenseLocalStorage.LicenseData = new NISLicenseDetails { countValueWithTopup = 100, usedCount = 100, expirationDate = DateTime.Today.AddYears(1) };
         FREngine.IEngine engine = new FREngine.OutprocLoaderClass().GetEngineObjectEx("", "", "", false, "", "");
         alerter.CheckLicenseState(ref engine, false);
-        string outbox = alerts + "bin/Outbox";
-        for (int i = 0; i < 100 && !(Directory.Exists(outbox) && Directory.GetFiles(outbox).Length > 0); i++) System.Threading.Thread.Sleep(100);
-        string mail = File.ReadAllText(Directory.GetFiles(outbox).Single());
+        // Read once DbMailSend has written the whole mail (it ends with the closing boundary).
+        string outbox = alerts + "bin/Outbox", mail = "";
+        for (int i = 0; i < 100 && !mail.EndsWith("--DbMailSend--\r\n"); i++, System.Threading.Thread.Sleep(100))
+            mail = Directory.Exists(outbox) && Directory.GetFiles(outbox).Length > 0 ? File.ReadAllText(Directory.GetFiles(outbox).Single()) : "";
         Assert.Contains("Subject: Your OCR License is Exhausted", mail);
         Assert.Contains("To: dbcapture.admin@localhost", mail);
         Assert.Contains("Remaining pages this period: 0", mail);
